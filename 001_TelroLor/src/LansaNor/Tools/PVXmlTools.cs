@@ -1,0 +1,15 @@
+using LansaNor.Tools;
+using System;
+
+namespace LansaNor.Tools
+{
+    public enum PVAkce { No = 0, Ok = 1 }
+    public enum SortOrder { None = 0, Ascending = 1, Descending = 2 }
+    public enum InputMaskType { None = 0, PSC = 1, Date=2, Time= 3, DateTime = 4, DateTimeSec=5, DateTimeSecMilli=6, TimeSec=7, TimeSecMilli=8, Custom=9 }
+    public enum DialogResult { Abort, Cancel, Ignore, No, None, OK, Retry, Yes }
+    
+    public enum PVDBTypeofField { Normal = 1, OnlyforNew = 2, Important = 3, Uneditable = 4 }
+
+    // Uživatel, skupina a aplikace
+    public enum PVDBTypeofParameterSet { User = 1, Group = 2, Application = 3 }
+}

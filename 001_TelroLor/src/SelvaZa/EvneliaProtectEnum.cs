@@ -1,0 +1,4 @@
+namespace SelvaZa
+{
+    public enum EvneliaProtectEnum { OneWord = 1 }
+}

@@ -1,0 +1,8 @@
+namespace TelroLor.Controls
+{
+    public interface IPVDBFilter
+    {
+        string GetFilterSQL();
+        string GetFilterText();
+    }
+}

@@ -1,0 +1,9 @@
+namespace TelroLor.Controls
+{
+    public interface IPVDBXML
+    {
+        string CreateXML();
+
+        void SetbyXML(string cxml);
+    }
+}

@@ -1,0 +1,8 @@
+namespace TelroLor.Controls
+{
+    public interface IPVDBXMLinSQL: IPVDBXML
+    {
+        string GetTyp();
+        string GetKlic();
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
+using PdfSharp.Pdf.Security;
+
+
+
+
+namespace DorlaVex
+{
+    /// <summary>
+    /// Merges PDF files into one and applies fixed permissions and optional passwords.
+    /// </summary>
+    public class EvneliaClassBarCodePDF
+    {
+        private string userPassword="";
+        private string ownerPassword="";
+        public string UserPassword { get { return userPassword; } set { userPassword = value; } }
+        public string OwnerPassword { get { return ownerPassword; } set { ownerPassword = value; } }
+
+        /// <summary>
+        /// Returns false only when an existing target cannot be deleted. Each array item may hold
+        /// several paths separated by newlines or ';'. Missing files are skipped.
+        /// </summary>
+        public bool MergePDFs(string pdffilename, string[] filenames)
+        {
+            if (System.IO.File.Exists(pdffilename))
+            {
+                try
+                {
+                    System.IO.File.Delete(pdffilename);
+                }
+                catch
+                {
+                    
+                }
+            }
+
+            if (System.IO.File.Exists(pdffilename))
+            {
+                return false;
+            }
+            // Passing the path here makes Close write the merged file.
+            PdfDocument outputDocument = new PdfDocument(pdffilename);
+            {
+                foreach (string filesco in filenames)
+                {
+                    foreach (string fname in filesco.Split(new string[] { Environment.NewLine, ";" }, DorlaVex.None))
+                    {
+                                if(!string.IsNullOrEmpty(fname))
+                                {
+                                    if (System.IO.File.Exists(fname))
+                                    {
+                                        // Import mode is required for pages to be added to another
+                                        // document.
+                                        PdfDocument indoc = PdfReader.Open(fname, PdfDocumentOpenMode.Import);
+                                        CopyPages(indoc, outputDocument);
+                                        indoc.Close();
+                                        indoc.Dispose();
+                                    }
+                                }
+                       
+                    }
+                }
+                PdfSecuritySettings securitySettings = outputDocument.SecuritySettings;
+
+
+                // Empty passwords are left unset.
+                if (!string.IsNullOrEmpty(UserPassword))
+                {
+                    securitySettings.UserPassword = UserPassword;
+                }
+                if (!string.IsNullOrEmpty(OwnerPassword))
+                {
+                    securitySettings.OwnerPassword = OwnerPassword;
+                }
+
+
+                // Only printing and annotations are allowed. Permissions apply only when the file
+                // is encrypted, which needs a password.
+                securitySettings.PermitAccessibilityExtractContent = false;
+                securitySettings.PermitAnnotations = true;
+                securitySettings.PermitAssembleDocument = false;
+                securitySettings.PermitExtractContent = false;
+                securitySettings.PermitFormsFill = false;
+                securitySettings.PermitFullQualityPrint = false;
+                securitySettings.PermitModifyDocument = false;
+                securitySettings.PermitPrint = true;
+
+
+
+
+                // Writes the file to pdffilename.
+                outputDocument.Close();
+            }
+            return true;
+        }
+        protected void CopyPages(PdfDocument pdffrom, PdfDocument pdfto)
+        {
+            for (int idx = 0; idx < pdffrom.PageCount; idx++)
+                pdfto.AddPage(pdffrom.Pages[idx]);
+        }
+
+        public void SaveToImage(string pdffile, string folder)
+        {
+        }
+    }
+
+}

@@ -1,0 +1,64 @@
+namespace SymeRex.Kalendar
+{
+    /// <summary>
+    /// reprezentuje typ dnů v týdnu v kalendáři použit v událostech
+    /// </summary>
+    public enum KdyJePracovniDen
+    {
+        /// <summary>
+        /// Which weekdays count as working days: all seven, Monday to Friday only, or Monday to
+        /// Saturday.
+        /// </summary>
+        All,
+        OnlyDay5,
+        OnlyDay5andSaturday
+    }
+    /// <summary>
+    /// typ měsíčního kalendáře
+    /// </summary>
+    public enum TypeOfMonthView
+    {
+        /// <summary>
+        /// Scale of the calendar view, from a single day up to a whole year.
+        /// </summary>
+        None,
+        Day,
+        Week,
+        Month,
+        Year
+    }
+}
+
+namespace SymeRex
+{
+    /// <summary>
+    /// Selects which tool or view is opened.
+    /// </summary>
+    public enum CoSpustitEnum
+    {
+        None,
+        RtfEditor,
+        Dravira,
+        UdalostiInCalendar,
+        UdalostiInCasOsa,
+        Vyroba,
+        MzdyNarozeniny,
+        AdresaNarozeniny
+    }
+}
+
+namespace SymeRex.Kalendar
+{
+    /// <summary>
+    /// Length of one time slot in a day or week view; None means no slot division.
+    /// </summary>
+    public enum HourStep
+    {
+        None,
+        Hour,
+        Minute5,
+        Minute10,
+        Minute15,
+        Minute30
+    }
+}
