@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Forms;
 using System.IO;
-using PVZipLibrary;
+using Ionic.Zip;
 namespace ElriRio
 {
 	static class Program

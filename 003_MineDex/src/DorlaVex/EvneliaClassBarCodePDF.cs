@@ -46,7 +46,7 @@ namespace DorlaVex
             {
                 foreach (string filesco in filenames)
                 {
-                    foreach (string fname in filesco.Split(new string[] { Environment.NewLine, ";" }, DorlaVex.None))
+                    foreach (string fname in filesco.Split(new string[] { Environment.NewLine, ";" }, StringSplitOptions.None))
                     {
                                 if(!string.IsNullOrEmpty(fname))
                                 {
@@ -79,7 +79,6 @@ namespace DorlaVex
 
                 // Only printing and annotations are allowed. Permissions apply only when the file
                 // is encrypted, which needs a password.
-                securitySettings.PermitAccessibilityExtractContent = false;
                 securitySettings.PermitAnnotations = true;
                 securitySettings.PermitAssembleDocument = false;
                 securitySettings.PermitExtractContent = false;

@@ -299,7 +299,7 @@ namespace MineDex
 
             // One file per line. Empty lines, such as one after a trailing newline, are kept as
             // empty entries.
-            string[] listinputStrings = TextFilenamesPDF.Text.Split(new[] { Environment.NewLine }, DorlaVex.None);
+            string[] listinputStrings = TextFilenamesPDF.Text.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
 
             TextResult.Text = "Vytvářím .PDF soubor";
 

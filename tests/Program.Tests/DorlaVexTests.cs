@@ -1,0 +1,90 @@
+using System.IO;
+using System.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using DorlaVex;
+using PdfSharp.Pdf;
+using PdfSharp.Pdf.IO;
+using Xunit;
+
+namespace Program.Tests
+{
+    // DorlaVex as MineDex's MainWindow calls it.
+    public class DorlaVexTests
+    {
+        [Fact]
+        public void XlsxExportSplitsRowsOverSheetsWithCaptions()
+        {
+            string dir = TestDir.New();
+            string data = Path.Combine(dir, "data.xml");
+            File.WriteAllText(data, "<Data><Radek><kod>A1</kod><nazev>Jablko</nazev></Radek>"
+                + "<Radek><kod>A2</kod><nazev>Hruška</nazev></Radek><Radek><kod>A3</kod><nazev>Švestka</nazev></Radek></Data>");
+            string struktura = "kod|s|10|0|Kód zboží\r\nnazev|s|50|0|Název";
+            string xlsx = Path.Combine(dir, "out.xlsx");
+
+            var export = new EvneliaClassXLSX { RadkuNaList = 2 };
+            Assert.True(export.ExporttoXLSX(data, struktura, xlsx));
+
+            using (var doc = SpreadsheetDocument.Open(xlsx, false))
+            {
+                var wb = doc.WorkbookPart;
+                var sheets = wb.Workbook.Sheets.Elements<Sheet>().ToList();
+                Assert.Equal(new[] { "List", "List2" }, sheets.Select(s => s.Name.Value));
+                string[][] Rows(Sheet s) => ((WorksheetPart)wb.GetPartById(s.Id)).Worksheet.Descendants<Row>()
+                    .Select(r => r.Elements<Cell>().Select(c => c.CellValue.Text).ToArray()).ToArray();
+                var first = Rows(sheets[0]);
+                Assert.Equal(new[] { "Kód zboží", "Název" }, first[0]);
+                Assert.Equal(new[] { "A2", "Hruška" }, first[2]);
+                var second = Rows(sheets[1]);
+                Assert.Equal(2, second.Length);
+                Assert.Equal(new[] { "A3", "Švestka" }, second[1]);
+            }
+        }
+
+        [Fact]
+        public void ZipThenUnzipGivesFilesBack()
+        {
+            string dir = TestDir.New();
+            string a = Path.Combine(dir, "a.txt"), b = Path.Combine(dir, "b.txt");
+            File.WriteAllText(a, "AAA");
+            File.WriteAllText(b, "BBB");
+            string zip = Path.Combine(dir, "x.zip");
+
+            new EvneliaClassBarCodeZip().CreateZipFile(zip, new[] { a + ";" + b });
+            string outDir = Path.Combine(dir, "out");
+            Assert.True(new EvneliaClassBarCodeZip().UnzipFile(zip, outDir));
+
+            Assert.Equal("AAA", File.ReadAllText(Path.Combine(outDir, "a.txt")));
+            Assert.Equal("BBB", File.ReadAllText(Path.Combine(outDir, "b.txt")));
+            Assert.False(new EvneliaClassBarCodeZip().UnzipFile(Path.Combine(dir, "missing.zip"), outDir));
+        }
+
+        [Fact]
+        public void MergePdfsHoldsPagesOfBoth()
+        {
+            string dir = TestDir.New();
+            string one = TestPdf.Make(dir, "one.pdf", 1), two = TestPdf.Make(dir, "two.pdf", 2);
+            string merged = Path.Combine(dir, "merged.pdf");
+
+            Assert.True(new EvneliaClassBarCodePDF().MergePDFs(merged, new[] { one + "\n" + two }));
+
+            using (var doc = PdfReader.Open(merged, PdfDocumentOpenMode.Import))
+                Assert.Equal(3, doc.PageCount);
+        }
+    }
+
+    static class TestPdf
+    {
+        public static string Make(string dir, string name, int pages)
+        {
+            string path = Path.Combine(dir, name);
+            using (var doc = new PdfDocument())
+            {
+                for (int i = 0; i < pages; i++)
+                    doc.AddPage();
+                doc.Save(path);
+            }
+            return path;
+        }
+    }
+}
