@@ -73,6 +73,35 @@ namespace Program.Tests
         }
     }
 
+    public class DorlaVexRozpadTests
+    {
+        [Fact]
+        public void RozpadWritesEachPageAsPng()
+        {
+            string dir = TestDir.New();
+            string pdf = Path.Combine(dir, "faq.pdf");
+            using (var doc = new PdfDocument())
+            {
+                var a4 = doc.AddPage();
+                a4.Width = PdfSharp.Drawing.XUnit.FromPoint(200);
+                a4.Height = PdfSharp.Drawing.XUnit.FromPoint(400);
+                var wide = doc.AddPage();
+                wide.Width = PdfSharp.Drawing.XUnit.FromPoint(300);
+                wide.Height = PdfSharp.Drawing.XUnit.FromPoint(100);
+                doc.Save(pdf);
+            }
+            string folder = Directory.CreateDirectory(Path.Combine(dir, "img")).FullName;
+
+            new EvneliaClassBarCodePDF().SaveToImage(pdf, folder);
+
+            Assert.Equal(new[] { "faq_1.png", "faq_2.png" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(n => n));
+            using (var first = System.Drawing.Image.FromFile(Path.Combine(folder, "faq_1.png")))
+                Assert.Equal(0.5, (double)first.Width / first.Height, 2);
+            using (var second = System.Drawing.Image.FromFile(Path.Combine(folder, "faq_2.png")))
+                Assert.Equal(3.0, (double)second.Width / second.Height, 1);
+        }
+    }
+
     static class TestPdf
     {
         public static string Make(string dir, string name, int pages)

@@ -101,8 +101,17 @@ namespace DorlaVex
                 pdfto.AddPage(pdffrom.Pages[idx]);
         }
 
+        /// <summary>
+        /// Saves each page of pdffile as a PNG in folder, named after the PDF and the page number
+        /// counted from 1 (faq_1.png, faq_2.png...).
+        /// </summary>
         public void SaveToImage(string pdffile, string folder)
         {
+            byte[] pdf = System.IO.File.ReadAllBytes(pdffile);
+            string name = System.IO.Path.GetFileNameWithoutExtension(pdffile);
+            int pocet = PDFtoImage.Conversion.GetPageCount(pdf);
+            for (int idx = 0; idx < pocet; idx++)
+                PDFtoImage.Conversion.SavePng(System.IO.Path.Combine(folder, name + "_" + (idx + 1) + ".png"), pdf, idx);
         }
     }
 

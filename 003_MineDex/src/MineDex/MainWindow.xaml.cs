@@ -319,8 +319,7 @@ namespace MineDex
         private void ButtonRozpad_Click(object sender, RoutedEventArgs e)
         {
             var barcode = new EvneliaClassBarCodePDF();
-            // The PDF path is passed as both arguments, and the folder field is not read here.
-            barcode.SaveToImage(TextFileRozpadPDF.Text, TextFileRozpadPDF.Text);
+            barcode.SaveToImage(TextFileRozpadPDF.Text, TextFolderRozpad.Text);
         }
 
         private void ButtonDownloadfile_Click(object sender, RoutedEventArgs e)
