@@ -7,7 +7,6 @@ using System.IO;
 using System.Drawing;
 using System.Drawing.Imaging;
 using TelroLor;
-using TelroLor.Sys;
 using TelroLor.Utility;
 using System.Data;
 using EvneliaCenotvorba;

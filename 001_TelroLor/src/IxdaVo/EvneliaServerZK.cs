@@ -5,7 +5,6 @@ using System.Xml;
 using System.IO;
 using System.Drawing.Imaging;
 using TelroLor;
-using TelroLor.Sys;
 using TelroLor.Utility;
 using System.Data;
 

@@ -5,7 +5,6 @@ using TelroLor;
 using System.Security.Cryptography;
 using System.Data.OleDb;
 using TelroLor.Utility;
-using TelroLor.Sys;
 using System.Security;
 using System.IO;
 

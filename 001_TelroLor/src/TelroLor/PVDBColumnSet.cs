@@ -131,14 +131,14 @@ namespace TelroLor
         {
             get
             {
-                return DataPropertyName.GetField();
+                return PVDBToolsforData.GetField(DataPropertyName);
             }
         }
         public string Alias
         {
             get
             {
-                return DataPropertyName.GetAlias();
+                return PVDBToolsforData.GetAlias(DataPropertyName);
             }
         }
         public int Width
@@ -260,9 +260,8 @@ namespace TelroLor
             this.Width = itemp;
             root.GetStringfromXmlNode("Visible", ref stemp);
             this.Visible = (stemp.ToLower() == "true");
-            // Reads SortOrder, while CreateXML writes the element as SortDirection.
-            root.GetStringfromXmlNode("SortOrder", ref stemp);
-            this.SortDirection = stemp.SortOrderfromString();
+            root.GetStringfromXmlNode("SortDirection", ref stemp);
+            this.SortDirection = PVDBToolsforData.SortOrderfromString(stemp);
         }
         #endregion
 

@@ -11,6 +11,7 @@ using System.Text;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Data.OleDb;
+using System.Windows.Forms;
 
 #endregion using
 

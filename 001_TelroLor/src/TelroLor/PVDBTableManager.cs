@@ -1059,7 +1059,7 @@ namespace TelroLor
             if (!SaveRow())
             {
             }
-            else if (Zprava("INSERTQ") == Tools.DialogResult.Yes)
+            else if (Zprava("INSERTQ") == LansaNor.Tools.DialogResult.Yes)
             {
                 AddNewRow();
             }
@@ -1230,7 +1230,7 @@ namespace TelroLor
             if (!SaveRow())
             {
             }
-            else if (Zprava("DUPLICATEQ") == Tools.DialogResult.Yes)
+            else if (Zprava("DUPLICATEQ") == LansaNor.Tools.DialogResult.Yes)
             {
                 DuplicateRow();
                 if (IsMainActual)
@@ -1418,7 +1418,7 @@ namespace TelroLor
             {
                 return true;
             }
-            else if (Zprava("SAVEQ") == Tools.DialogResult.Yes)
+            else if (Zprava("SAVEQ") == LansaNor.Tools.DialogResult.Yes)
             {
                 if (SaveRow())
                 {
@@ -1531,7 +1531,7 @@ namespace TelroLor
                 Zprava("NOACTIVEROW");
                 return false;
             }
-            else if (!(Zprava("DELETEQ") == Tools.DialogResult.Yes))
+            else if (!(Zprava("DELETEQ") == LansaNor.Tools.DialogResult.Yes))
             {
                 return false;
             }
@@ -1549,7 +1549,7 @@ namespace TelroLor
                 Zprava("NOACTIVEROW");
                 return false;
             }
-            else if (!(Zprava("DELETEQ") == Tools.DialogResult.Yes))
+            else if (!(Zprava("DELETEQ") == LansaNor.Tools.DialogResult.Yes))
             {
                 return false;
             }
@@ -3678,7 +3678,7 @@ namespace TelroLor
         /// Handlers may replace the message code before the built-in Czech texts are looked up. A
         /// code with no match is shown as it stands.
         /// </summary>
-        public Tools.DialogResult Zprava(string preklad)
+        public LansaNor.Tools.DialogResult Zprava(string preklad)
         {
             PVDBTranslateMessageArgs translate = new PVDBTranslateMessageArgs(preklad);
             if (OnTranslateMessage != null)

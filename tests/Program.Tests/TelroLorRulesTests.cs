@@ -1,0 +1,72 @@
+using System;
+using TelroLor;
+using Xunit;
+
+namespace Program.Tests
+{
+    // The rules of TelroLor's filter, sort, column set and VAT classes, no database needed.
+    public class TelroLorRulesTests
+    {
+        [Fact]
+        public void FilterRendersWhereWithAndWithoutPageFilter()
+        {
+            var filter = new PVDBFilterCollection();
+            Assert.Equal("", filter.GetFilterWHERE());
+            filter.AddFilter("cpohyb='V'", TypeofFilter.SystemFilter);
+            filter.AddFilter("ckod>'A'", TypeofFilter.PageFilter);
+            filter.ReplaceFilter("ckod>'B'", TypeofFilter.PageFilter);
+            filter.AddFilter("nmnozstvi>0", TypeofFilter.UserFilter);
+
+            Assert.Equal(" where (cpohyb='V') and (ckod>'B') and (nmnozstvi>0) ", filter.GetFilterWHERE());
+            Assert.Equal(" where (cpohyb='V') and (nmnozstvi>0) ", filter.GetFilterWHEREWithoutPageFilter());
+            Assert.Equal(" where (cpohyb='V') ", filter.GetFilterWHERE(TypeofFilter.SystemFilter));
+            filter.RemoveFilter(TypeofFilter.SystemFilter);
+            Assert.Equal("(ckod>'B') and (nmnozstvi>0)", filter.GetFilterWithoutKeyword());
+        }
+
+        [Fact]
+        public void SortOrdersByFirstColumnThenKeyBothWays()
+        {
+            var order = new PVDBSortCollection();
+            Assert.True(order.Empty);
+            order.SetOrder("cnazev", "isklkartakey", false);
+
+            Assert.Equal("cnazev", order.GetFirstColumnName);
+            Assert.False(order.GetFirstColumnOrder);
+            Assert.Equal(" order by cnazev ASC,isklkartakey ASC ", order.GetOrderBySQLColumnNameWithKeyword(true));
+            Assert.Equal(" order by cnazev DESC,isklkartakey DESC ", order.GetOrderBySQLColumnNameWithKeyword(false));
+            Assert.Equal("cnazev DESC,isklkartakey DESC", order.GetOrderBySQLColumnNameWithoutKeyword());
+        }
+
+        [Fact]
+        public void ColumnSetCollectionKeepsSortDirectionThroughXml()
+        {
+            var set = new PVDBColumnSetCollection();
+            set.Columns.Add(new PVDBColumnSet("sklkarta.ckod", "Kód", 80, 0, SortOrder.Descending, 1));
+            set.Columns.Add(new PVDBColumnSet("sklkarta.cnazev", "Název", 200, 1, SortOrder.None, 0, false));
+
+            var back = new PVDBColumnSetCollection();
+            back.SetbyXML(set.CreateXML());
+
+            Assert.Equal(2, back.Columns.Count);
+            Assert.Equal(SortOrder.Descending, back.SortedColumnSortDirection);
+            Assert.Equal("sklkarta.ckod", back.SortedColumnPropertyName);
+            Assert.Equal("ckod", back.Columns[0].Field);
+            Assert.Equal("sklkarta", back.Columns[0].Alias);
+            Assert.Equal(SortOrder.None, back.Columns[1].SortDirection);
+            Assert.False(back.Columns[1].Visible);
+            Assert.Equal(200, back.Columns[1].Width);
+            Assert.Equal(1, back.Columns[0].DisplayIndex);
+        }
+
+        [Fact]
+        public void VatRateChangesOnItsDate()
+        {
+            Assert.Equal(15m, EvneliaCenotvorba.EvneliaCenotvorba.GetDPHSazba(new DateTime(2023, 12, 31), 2));
+            Assert.Equal(12m, EvneliaCenotvorba.EvneliaCenotvorba.GetDPHSazba(new DateTime(2024, 1, 1), 2));
+            Assert.Equal(20m, EvneliaCenotvorba.EvneliaCenotvorba.GetDPHSazba(new DateTime(2012, 12, 31), 1));
+            Assert.Equal(21m, EvneliaCenotvorba.EvneliaCenotvorba.GetDPHSazba(new DateTime(2013, 1, 1), 1));
+            Assert.Equal(0m, EvneliaCenotvorba.EvneliaCenotvorba.GetDPHSazba(new DateTime(2004, 4, 30), 1));
+        }
+    }
+}
