@@ -729,7 +729,7 @@ namespace TelroLor
             {
                 o = null;
             }
-            cmd.Connection.Close();
+            SetConnectionState(cs);
 
             return o;
         }
@@ -1082,7 +1082,7 @@ namespace TelroLor
             {
                 if (tof != TypeofArchive.None)
                 {
-                    SaveToArchive(ctablename, newikey, TypeofArchive.None);
+                    SaveToArchive(ctablename, newikey, tof);
                 }
             }
 
@@ -1575,7 +1575,7 @@ namespace TelroLor
                     }
                     else if (param.Value != DBNull.Value && newvalue != null && newvalue.Length > (dt.Columns[ccolumnname].MaxLength) && dt.Columns[ccolumnname].MaxLength > 0)
                     {
-                        param.Value = newvalue.Substring(0, dt.Columns[ccolumnname].MaxLength - 1);
+                        param.Value = newvalue.Substring(0, dt.Columns[ccolumnname].MaxLength);
                     }
                 }
 
@@ -1587,7 +1587,7 @@ namespace TelroLor
                     {
                         if (PVDBToolsforData.DataColumnIsString(dc)) { param.Value = ""; }
                         if (PVDBToolsforData.DataColumnIsLogical(dc)) { param.Value = false; }
-                        if (PVDBToolsforData.DataColumnIsDataTime(dc)) { param.Value = "''"; }
+                        if (PVDBToolsforData.DataColumnIsDataTime(dc)) { param.Value = new DateTime(1900, 1, 1); }
                         if (PVDBToolsforData.DataColumnIsNumeric(dc)) { param.Value = 0; }
                     }
                 }
@@ -1629,7 +1629,7 @@ namespace TelroLor
                     }
                     else if (param.Value != DBNull.Value && newvalue != null && newvalue.Length > (dt.Columns[ccolumnname].MaxLength) && dt.Columns[ccolumnname].MaxLength > 0)
                     {
-                        param.Value = newvalue.Substring(0, dt.Columns[ccolumnname].MaxLength - 1);
+                        param.Value = newvalue.Substring(0, dt.Columns[ccolumnname].MaxLength);
                     }
                 }
 
@@ -1641,7 +1641,7 @@ namespace TelroLor
                     {
                         if (PVDBToolsforData.DataColumnIsString(dc)) { param.Value = ""; }
                         if (PVDBToolsforData.DataColumnIsLogical(dc)) { param.Value = false; }
-                        if (PVDBToolsforData.DataColumnIsDataTime(dc)) { param.Value = "''"; }
+                        if (PVDBToolsforData.DataColumnIsDataTime(dc)) { param.Value = new DateTime(1900, 1, 1); }
                         if (PVDBToolsforData.DataColumnIsNumeric(dc)) { param.Value = 0; }
                     }
                 }
@@ -1766,7 +1766,7 @@ namespace TelroLor
                 if (o == null || o.ToString() == "")
                 {
                     this.InsertRow(cd + "keys", "keyname,value", string.Format("'{1}',{0}", npocet, ctablename));
-                    newkey = 1;
+                    newkey = 0;
                 }
                 else
                 {
@@ -1875,11 +1875,11 @@ namespace TelroLor
 
             if (newkey == 0)
             {
-                this.DeleteRows("keys", string.Format("calias='{0}'", cd + ctablename), TypeofArchive.None);
+                this.DeleteRows("keys", string.Format("keyname='{0}'", cd + ctablename), TypeofArchive.None);
             }
             else
             {
-                string cs1 = string.Format("ikey={0}", newkey);
+                string cs1 = string.Format("value={0}", newkey);
                 string cs2 = string.Format("keyname='{0}'", ctablename);
                 if (this.UpdateRows(cd + "keys", cs1, cs2) == 0)
                 {
@@ -2041,7 +2041,7 @@ namespace TelroLor
         {
             string clogin = "[" + (cuzivatel ?? "").Replace("]", "]]") + "]";
             string cs = string.Format("ALTER LOGIN {0} with PASSWORD = '{1}' OLD_PASSWORD = '{2}'", clogin, SqlText(newpassword), SqlText(oldpassword));
-            return ExecuteNonQuery(cs) == 0;
+            return ExecuteNonQuery(cs) == -1;
         }
 
         #endregion public methods

@@ -596,6 +596,8 @@ namespace TelroLor
                 }
                 SqlAdapter.Fill(DataTable);
             }
+            // As a grid's currency manager does, a reloaded table stands on its first row.
+            position = (this.datatable.Rows.Count > 0 ? 0 : -1);
             // Column metadata is built only once, on the first fill, so later fills with a
             // different field list do not refresh it.
             if (this.Columns == null)
@@ -1025,7 +1027,7 @@ namespace TelroLor
         {
             get
             {
-                return null;
+                return (datatable != null && position > -1 && position < datatable.Rows.Count) ? datatable.Rows[position] : null;
             }
         }
 
@@ -1226,8 +1228,7 @@ namespace TelroLor
         /// </summary>
         public int Position
         {
-            // Always -1, so code that reads Position treats the table as having no current row.
-            get { return -1; }
+            get { return position; }
         }
 
         public PVDBTableManager TableManager { get => tablemanager; }

@@ -465,7 +465,7 @@ namespace TelroLor
         public int PositionforAlias(string calias)
         {
             PVDBTable tbl = GetInfoTable(calias);
-            return -1;
+            return (tbl == null ? -1 : tbl.Position);
         }
         protected string GetKeyName(string calias)
         {
