@@ -278,7 +278,13 @@ namespace SqlServerStandIn
             }
             Concatenation(toks);
             Top(toks);
-            return string.Concat(toks.Select(x => x.Text));
+            string sql = string.Concat(toks.Select(x => x.Text));
+            if (Regex.IsMatch(sql, @"^\s*create\s+table\b", RegexOptions.IgnoreCase))
+            {
+                // text columns compare as SQL Server's Czech_CI_AS does
+                sql = Regex.Replace(sql, @"\b(n?(var)?char\s*\(\s*(\d+|max)\s*\)|n?text)(?=[\s,)])", "$1 COLLATE tsql", RegexOptions.IgnoreCase);
+            }
+            return sql;
         }
 
         private static string SqliteType(string tsqltype)

@@ -28,6 +28,17 @@ namespace SqlServerStandIn
             return SqlValues.ToDateTime(o is string ? (object)(string)o : o);
         }
 
+        /// <summary>
+        /// Text as SQL Server's Czech_CI_AS compares it: Czech order, case ignored, trailing
+        /// spaces ignored.
+        /// </summary>
+        [SqliteFunction(Name = "tsql", FuncType = FunctionType.Collation)]
+        public class Collation : SqliteFunction
+        {
+            private static readonly CompareInfo Czech = new CultureInfo("cs-CZ").CompareInfo;
+            public override int Compare(string a, string b) { return Czech.Compare(a.TrimEnd(' '), b.TrimEnd(' '), CompareOptions.IgnoreCase); }
+        }
+
         [SqliteFunction(Name = "getdate", Arguments = 0, FuncType = FunctionType.Scalar)]
         public class GetDate : SqliteFunction
         {

@@ -171,9 +171,8 @@ namespace TelroLor
         }
         /// <summary>
         /// Valid only for TypeofTablePaging.Paging. Int16.MaxValue means the count has not been
-        /// computed yet. The first read counts the rows and caches ceil(rows/RowsOnPage)+1; for
-        /// example, 45 rows at 20 per page cache 4. GetPage replaces the cached value with the
-        /// count without the +1.
+        /// computed yet. The first read counts the rows and caches ceil(rows/RowsOnPage); for
+        /// example, 45 rows at 20 per page cache 3, as GetPage does.
         /// </summary>
         public int MaxPage
         {
@@ -188,8 +187,8 @@ namespace TelroLor
                     PVDBTable tbl = GetInfoTable(AliasPagingTable);
                     if (tbl != null)
                     {
-                        int k = GetCountRows(true, tbl);
-                        maxPage = (int)Math.Ceiling((double)k / (double)RowsOnPage) + 1;
+                        int k = GetCountRows(false, tbl);
+                        maxPage = (int)Math.Ceiling((double)k / (double)RowsOnPage);
                     }
                 }
                 return maxPage;
@@ -203,7 +202,7 @@ namespace TelroLor
                 {
                     throw new Exception("Volba se může používat pouze pro TypeofTablePaging=TypeofTablePaging.Paging");
                 }
-                return 0;
+                return 1;
             }
         }
         public int ActualPage
@@ -1105,6 +1104,7 @@ namespace TelroLor
                 DataRow dr = this.dataset.Tables[this.AliasMainTable].NewRow();
                 dr[GetKeyName(AliasMainTable)] = ikeyformaintable;
                 this.dataset.Tables[AliasMainTable].Rows.Add(dr);
+                infotable.Setposition(this.dataset.Tables[AliasMainTable].Rows.Count - 1);
                 this.SetEditAble(true);
                 if (OnAfterInsertRow != null)
                 {
@@ -1498,7 +1498,7 @@ namespace TelroLor
             PVDBTable tbl = GetInfoTable(calias);
             DataRow dr;
             int o, o_key;
-            o = DataSet.Tables[calias].Columns[tbl.KeyName].Ordinal;
+            o = DataSet.Tables[calias].Columns[tbl.ForeignKey].Ordinal;
             for (int i = 0; i < DataSet.Tables[calias].Rows.Count; i++)
             {
                 dr = DataSet.Tables[calias].Rows[i];
@@ -1509,14 +1509,15 @@ namespace TelroLor
                 }
                 o_key = (int)dr[o];
                 if (o_key == ikey)
+                {
                     for (int j = 0; j < InfoTables.Count; j++)
                     {
 
                         if ((InfoTables[j].AliasMatka == calias) && (InfoTables[j].TableType == PVDBTableType.Children))
-                            DeleteRowChild(InfoTables[j].Alias, o_key);
-
-                        DataSet.Tables[calias].Rows[i].Delete();
+                            DeleteRowChild(InfoTables[j].Alias, (int)dr[tbl.KeyName]);
                     }
+                    DataSet.Tables[calias].Rows[i].Delete();
+                }
             }
 
 
@@ -1547,10 +1548,6 @@ namespace TelroLor
             if (!IsOnRow(AliasActual))
             {
                 Zprava("NOACTIVEROW");
-                return false;
-            }
-            else if (!(Zprava("DELETEQ") == LansaNor.Tools.DialogResult.Yes))
-            {
                 return false;
             }
             else
@@ -1623,7 +1620,7 @@ namespace TelroLor
                 {
                     PVDBTable tbl2 = GetInfoTable(AliasActual);
 
-                    int ikey2 = -1;
+                    int ikey2 = this.PositionforAlias(AliasActual);
 
                     if (ikey2 >= 0)
                     {
@@ -1889,6 +1886,9 @@ namespace TelroLor
             StringBuilder se = new StringBuilder();
             ClearDataSet(false, true);
             LongZprava.NewMessage();
+            // The save's errors come back as messages through ErrorPrimaryKey and ErrorRuleField.
+            Manager.OnErrorPrimaryKey += this.ErrorPrimaryKey;
+            Manager.OnErrorRuleField += this.ErrorRuleField;
 
             for (i = 0; i < (infotables.Count); i++)
             {
@@ -1923,7 +1923,7 @@ namespace TelroLor
                             case DataRowState.Deleted:
                                 if (sp.Length > 0)
                                     sp.Append(",");
-                                sp.Append(dr[tbl.KeyName]);
+                                sp.Append(dr[tbl.KeyName, DataRowVersion.Original]);
                                 break;
                         }
                     }
@@ -2002,6 +2002,8 @@ namespace TelroLor
                     WriteLine(k.ToString());
                 }
             }
+            Manager.OnErrorPrimaryKey -= this.ErrorPrimaryKey;
+            Manager.OnErrorRuleField -= this.ErrorRuleField;
             // Messages gathered by the error handlers during the save are shown once at the end.
             if (!(LongZprava.IsEmpty()))
             {
@@ -2558,7 +2560,7 @@ namespace TelroLor
         }
         /// <summary>
         /// Loads page nstrana of the paging table in the given sort order and recomputes maxPage
-        /// from the row count under the system filter. For example, 100 rows at 25 per page give 4
+        /// from the row count under the filters without the page filter. For example, 100 rows at 25 per page give 4
         /// pages. A requested page past the end is clamped to the last page.
         /// </summary>
         public void GetPage(int nstrana, SortOrder sortorder)
@@ -2568,7 +2570,7 @@ namespace TelroLor
             PVDBTable tbl = GetInfoTable(AliasPagingTable);
             actualPage = nstrana;
             string ck1;
-            int k = (GetCountRows (true,tbl));
+            int k = (GetCountRows (false,tbl));
             AliasActual = tbl.Alias;
             maxPage = (int)Math.Ceiling((double)k / (double)RowsOnPage);
             if (actualPage > MaxPage)
@@ -2605,6 +2607,19 @@ namespace TelroLor
                 case WhatDataRead.Next:
                     if (ActualPage < MaxPage)
                         GetPage(++actualPage, sr);
+                    break;
+                case WhatDataRead.Search:
+                    // The page holding the first row at or after the searched value (and key).
+                    PVDBTable tbl = GetInfoTable(AliasPagingTable);
+                    PVDBColumn col = tbl.Columns.GetColumn(this.Order.GetFirstColumnName);
+                    string cvalue = PVDBToolsforData.Normalize(osearchobject, col, TypeofNormalize.SQLValue);
+                    string cwhere = this.filter.GetFilterWHEREWithoutPageFilter();
+                    string cpred = "(" + col.SqlExpression + " is null or " + col.SqlExpression + "<" + cvalue +
+                        (ikeysaveod > 0 ? " or " + col.SqlExpression + "=" + cvalue + " and " + tbl.KeyName + "<" + ikeysaveod : "") + ")";
+                    int npred = (int)Manager.ExecuteScalar("Select count(*) from " + tbl.TableName + " " + tbl.Joins.GetJoins() + " " +
+                        (cwhere == "" ? " where " : cwhere + " and ") + cpred);
+                    ikeysaveod = ikeysavedo = -1;
+                    GetPage(npred / RowsOnPage + 1, sr);
                     break;
             }
             return what;
@@ -2716,13 +2731,22 @@ namespace TelroLor
         public void AddFullTextFilter(string cfilter, string cfiltertext, TypeofFilter tof)
         {
 
-            Filter.AddFullText(cfilter, cfiltertext, TypeofFilter.UserFilter, GetInfoTable (AliasPagingTable).Columns);
+            Filter.AddFullText(cfilter, cfiltertext, tof, GetInfoTable (AliasPagingTable).Columns);
             GetDataPage(WhatDataRead.First);
         }
 
+        /// <summary>
+        /// Shows the paging list again from its first page under the filters as they now stand;
+        /// DeleteUserCondition drops the user's conditions first.
+        /// </summary>
         public void FilterRows(TypeofFind tof)
         {
             PVDBTable infotable = GetInfoTable(AliasActual);
+            if (tof == TypeofFind.DeleteUserCondition)
+            {
+                Filter.RemoveFilter(TypeofFilter.UserFilter);
+            }
+            GetDataPage(WhatDataRead.First);
         }
 
 
@@ -2768,27 +2792,10 @@ namespace TelroLor
                 if (moveinchild)
                 {
                     ExitRowChild();
-                    if (OnExitRowChild != null)
-                    {
-                        PVDBRowNoActionArgs pos = CreateNoActionArgs();
-                        if (pos.DataRow != null)
-                        {
-                            OnExitRowChild(this, pos);
-                        }
-                    }
                 }
                 else
                 {
                     ExitRow();
-                    if (OnExitRow != null)
-                    {
-                        PVDBRowNoActionArgs pos = CreateNoActionArgs();
-                        if (pos.DataRow != null)
-                        {
-
-                            OnExitRow(this, pos);
-                        }
-                    }
                 }
 
             }
@@ -2813,7 +2820,8 @@ namespace TelroLor
             //Pokud vraci -1 zpusobi v odeslani dat na form- a pri prechodu mezi recordy se posle delete atd.
             if (pos3 > -1)
             {
-                int nm = -1;
+                infotable.Setposition(pos3);
+                int nm = infotable.DataTable.Rows.Count;
                 if (what == WhatDataRead.Next && pos3 == pos2)
                 {
                     what = WhatDataRead.Last;
@@ -2848,14 +2856,6 @@ namespace TelroLor
                 if (moveinchild)
                 {
                     EnterRowChild();
-                    if (OnEnterRowChild != null)
-                    {
-                        PVDBRowNoActionArgs pos = CreateNoActionArgs();
-                        if (pos.DataRow != null)
-                        {
-                            OnEnterRowChild(this, pos);
-                        }
-                    }
                 }
                 else
                 {
@@ -3128,8 +3128,22 @@ namespace TelroLor
             }
             return npos;
         }
+        /// <summary>
+        /// Relates each child and foreign table to its parent in the DataSet (parent key to foreign
+        /// key, without constraints, so that temporary keys can be rewritten).
+        /// </summary>
         public void SetRelations()
         {
+            foreach (PVDBTable tbl in infotables)
+            {
+                string cname = tbl.AliasMatka + "_" + tbl.Alias;
+                if (tbl.AliasMatka == "" || dataset.Relations.Contains(cname) || !dataset.Tables.Contains(tbl.AliasMatka) || !dataset.Tables.Contains(tbl.Alias)
+                    || !PVDBToolsforData.ExistsColumn(dataset.Tables[tbl.AliasMatka], tbl.ForeignKeyMatka) || !PVDBToolsforData.ExistsColumn(dataset.Tables[tbl.Alias], tbl.ForeignKey))
+                {
+                    continue;
+                }
+                dataset.Relations.Add(cname, dataset.Tables[tbl.AliasMatka].Columns[tbl.ForeignKeyMatka], dataset.Tables[tbl.Alias].Columns[tbl.ForeignKey], false);
+            }
         }
         /// <summary>
         /// Counts live rows whose key column is null or at most zero, which marks them as still
@@ -3333,6 +3347,10 @@ namespace TelroLor
         /// </summary>
         public void ClearDataSet(bool ltable, bool lrelation)
         {
+            if (ltable || lrelation)
+            {
+                dataset.Relations.Clear();
+            }
             if (ltable)
             {
                 int i;
