@@ -11,7 +11,28 @@ CREATE TABLE tabulky (ctablename varchar(50) NOT NULL, calias varchar(50) NULL, 
 CREATE TABLE fn_listextendedproperty (objname varchar(128) NOT NULL, value varchar(250) NULL, name varchar(128) NULL);
 CREATE TABLE syscolumns (colid smallint NOT NULL, name varchar(128) NOT NULL, id int NULL);
 
+-- users, their module rights and groups
 CREATE TABLE uzivatele (iuzivatelid int NOT NULL PRIMARY KEY, clogin varchar(50) NOT NULL);
+CREATE TABLE uzivatel (iuzivatelid int NOT NULL PRIMARY KEY, iuzivatelkey int NULL, clogin varchar(50) NOT NULL);
+CREATE TABLE kelsys (iuzivatelid int NOT NULL PRIMARY KEY, clogin varchar(50) NOT NULL);
+CREATE TABLE pristup (iuzivatelid int NOT NULL, cmodulid varchar(10) NOT NULL, npravo int NOT NULL);
+CREATE TABLE usergroup (iuzivatelkey int NOT NULL, igroupid int NOT NULL, nporadi int NOT NULL);
+
+-- application parameters: their list (cispar), values as XML by user and accounting period (parameter)
+CREATE TABLE cispar (cmodul varchar(2) NOT NULL, ckod varchar(15) NOT NULL, ctyp char(1) NOT NULL, cwidth varchar(10) NULL, lucobd bit NOT NULL,
+    luserset bit NOT NULL, lisarray bit NULL, luserchange bit NULL, cdefaultpar varchar(100) NULL);
+CREATE TABLE parameter (iparameterkey int NOT NULL PRIMARY KEY, iuzivatelid int NULL, iucobdkey int NULL, cmodul varchar(2) NOT NULL, cvalue text NULL);
+CREATE TABLE ucobd (iucobdkey int NOT NULL PRIMARY KEY, ddatumod datetime NOT NULL, ddatumdo datetime NOT NULL);
+
+-- logins of the web and Android clients
+CREATE TABLE androidlogin (iandroidloginkey int NOT NULL PRIMARY KEY, candroididf varchar(50) NULL, cversionandroid varchar(20) NULL, cversionweb varchar(20) NULL,
+    clogin varchar(50) NULL, dlast datetime NULL, cguid varchar(60) NULL, iuzivatelid int NULL, cmodul varchar(10) NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE wwwkontakt (iwwwkontaktkey int NOT NULL PRIMARY KEY, cprihljmeno varchar(50) NULL, cprihlheslo varchar(50) NULL, codberkid varchar(10) NULL,
+    czkratka varchar(10) NULL, ckontaktid varchar(10) NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE adresa (iadresakey int NOT NULL PRIMARY KEY, czkratka varchar(10) NOT NULL, cnazev varchar(100) NULL, culice varchar(50) NULL, cmesto varchar(50) NULL,
+    cpsc varchar(6) NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE bankucet (ibankucetkey int NOT NULL PRIMARY KEY, iadresakey int NOT NULL, cbankaucet varchar(30) NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE koncodbe (ikoncodbekey int NOT NULL PRIMARY KEY, czkratka varchar(10) NOT NULL, codberkid varchar(10) NULL, cnazev varchar(100) NULL, tstamp datetime NULL, iuzivid int NULL);
 
 CREATE TABLE attachment (iattachmentkey int NOT NULL PRIMARY KEY, calias varchar(50) NOT NULL, ialiaskey int NOT NULL, nporadi int NULL,
     gattachment image NULL, cfilename varchar(250) NULL, cext varchar(20) NULL, cnazev varchar(250) NULL);
@@ -37,8 +58,24 @@ CREATE TABLE a_objednav (ctyparchiv char(2) NOT NULL, iobjednavkey int NOT NULL,
     tstamp datetime NULL, iuzivid int NULL, ilockuzivid int NULL, tlockdate datetime NULL, iarchivkey int IDENTITY(1,1) PRIMARY KEY);
 CREATE TABLE objpol (iobjpolkey int NOT NULL PRIMARY KEY, iobjednavkey int NOT NULL, ckod varchar(15) NULL, czakazid varchar(15) NULL, cnazev varchar(100) NULL,
     ctyp char(1) NULL, cmjednid varchar(5) NULL, ntypdphid int NULL, nmnozstvi numeric(12,3) NULL, nmnozdodan numeric(12,3) NULL, luspokojen bit NULL,
-    lalternativa bit NULL, ykcjedn money NULL, ykcjedndph money NULL, tstamp datetime NULL, iuzivid int NULL);
+    lalternativa bit NULL, ykcjedn money NULL, ykcjedndph money NULL, nporadi int NULL, tstamp datetime NULL, iuzivid int NULL);
 CREATE TABLE a_objpol (iarchivkey int NULL, iobjpolkey int NOT NULL, iobjednavkey int NOT NULL, ckod varchar(15) NULL, czakazid varchar(15) NULL, cnazev varchar(100) NULL,
     ctyp char(1) NULL, cmjednid varchar(5) NULL, ntypdphid int NULL, nmnozstvi numeric(12,3) NULL, nmnozdodan numeric(12,3) NULL, luspokojen bit NULL,
-    lalternativa bit NULL, ykcjedn money NULL, ykcjedndph money NULL, tstamp datetime NULL, iuzivid int NULL);
+    lalternativa bit NULL, ykcjedn money NULL, ykcjedndph money NULL, nporadi int NULL, tstamp datetime NULL, iuzivid int NULL);
 CREATE TABLE objparam (iobjparamkey int NOT NULL PRIMARY KEY, iobjednavkey int NOT NULL, ckodpara varchar(10) NULL, cparam varchar(100) NULL, tstamp datetime NULL, iuzivid int NULL);
+
+-- invoices and stock documents with their items (GETDOKLAD)
+CREATE TABLE faktvyd (ifaktvydkey int NOT NULL PRIMARY KEY, cdoklad varchar(20) NULL, nsazba1 numeric(5,2) NULL, nsazba2 numeric(5,2) NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE fvpol (ifvpolkey int NOT NULL PRIMARY KEY, ifaktvydkey int NOT NULL, cnazev varchar(100) NULL, nporadi int NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE faktprij (ifaktprijkey int NOT NULL PRIMARY KEY, cdoklad varchar(20) NULL, nsazba1 numeric(5,2) NULL, nsazba2 numeric(5,2) NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE fppol (ifppolkey int NOT NULL PRIMARY KEY, ifaktprijkey int NOT NULL, cnazev varchar(100) NULL, nporadi int NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE sklhlav (isklhlavkey int NOT NULL PRIMARY KEY, cdoklad varchar(20) NULL, nsazba1 numeric(5,2) NULL, nsazba2 numeric(5,2) NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE sklpol (isklpolkey int NOT NULL PRIMARY KEY, isklhlavkey int NOT NULL, cnazev varchar(100) NULL, nporadi int NULL, tstamp datetime NULL, iuzivid int NULL);
+
+-- stock cards, their tree of sorts and gift sets
+CREATE TABLE sklkarta (isklkartakey int NOT NULL PRIMARY KEY, ctyp char(1) NOT NULL, ckod varchar(15) NOT NULL, czakazid varchar(15) NULL, cnazev varchar(100) NULL,
+    ctechnicky text NULL, cobchodne text NULL, cmjednid varchar(5) NULL, ntypdphid int NULL, csklsortid varchar(10) NULL, csklsort2id varchar(10) NULL,
+    csklsort3id varchar(10) NULL, ccarovykod varchar(20) NULL, ycenaprod money NULL, ykcproddph money NULL, ldarky bit NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE sklsort (csklsortid varchar(10) NOT NULL PRIMARY KEY, cnazev varchar(100) NULL);
+CREATE TABLE sklnmsort (cnadsortid varchar(10) NOT NULL, cpodsortid varchar(10) NOT NULL);
+CREATE TABLE sklmatka (isklkartakey int NOT NULL, ckoddite varchar(15) NOT NULL, ctyp char(1) NOT NULL, nmnozstvi numeric(12,3) NULL);

@@ -269,6 +269,13 @@ namespace SqlServerStandIn
                     if (t.Is("cast")) Cast(toks, i, casttypes);
                     if (t.Is("convert")) Convert(toks, i);
                 }
+                // LIKE with [ ] character sets is SQLite's GLOB
+                if (t.Is("like") && Next(toks, i) > 0 && toks[Next(toks, i)].Type == T.Str && toks[Next(toks, i)].Text.Contains("["))
+                {
+                    t.Text = "GLOB";
+                    toks[Next(toks, i)].Text = Glob(toks[Next(toks, i)].Text);
+                    continue;
+                }
                 if (t.Type == T.Str)
                 {
                     string inner = t.Text.Substring(1, t.Text.Length - 2);
@@ -285,6 +292,19 @@ namespace SqlServerStandIn
                 sql = Regex.Replace(sql, @"\b(n?(var)?char\s*\(\s*(\d+|max)\s*\)|n?text)(?=[\s,)])", "$1 COLLATE tsql", RegexOptions.IgnoreCase);
             }
             return sql;
+        }
+
+        private static string Glob(string literal)
+        {
+            StringBuilder sb = new StringBuilder();
+            bool inset = false;
+            foreach (char c in literal)
+            {
+                if (c == '[') inset = true;
+                if (c == ']') inset = false;
+                sb.Append(inset ? c.ToString() : c == '%' ? "*" : c == '_' ? "?" : c == '*' ? "[*]" : c == '?' ? "[?]" : c.ToString());
+            }
+            return sb.ToString();
         }
 
         private static string SqliteType(string tsqltype)

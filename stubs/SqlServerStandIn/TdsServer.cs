@@ -22,21 +22,25 @@ namespace SqlServerStandIn
         private volatile bool stopped;
 
         /// <summary>
-        /// Port 0 takes any free port. The schema script runs when the database file is new.
+        /// Port 0 takes any free port. The scripts (the schema, then data) run in order when the
+        /// database file is new.
         /// </summary>
-        public TdsServer(int port, string databasefile, string schemascript)
+        public TdsServer(int port, string databasefile, params string[] scripts)
         {
             this.databasefile = Path.GetFullPath(databasefile);
             TSqlFunctions.Register();
             bool isnew = !File.Exists(this.databasefile) || new FileInfo(this.databasefile).Length == 0;
-            if (isnew && schemascript != null)
+            if (isnew)
             {
                 using (SqliteConnection con = OpenDatabase())
                 {
                     var session = new SqlSession(con);
-                    foreach (string statement in SqlTranslator.SplitStatements(File.ReadAllText(schemascript)))
+                    foreach (string script in scripts)
                     {
-                        session.ExecuteDirect(statement);
+                        foreach (string statement in SqlTranslator.SplitStatements(File.ReadAllText(script)))
+                        {
+                            session.ExecuteDirect(statement);
+                        }
                     }
                 }
             }
@@ -50,11 +54,12 @@ namespace SqlServerStandIn
 
         internal SqliteConnection OpenDatabase()
         {
-            SqliteConnection con = new SqliteConnection("Data Source=" + databasefile + ";Version=3");
+            // every session keeps its own connection; WAL lets them read while one writes
+            SqliteConnection con = new SqliteConnection("Data Source=" + databasefile + ";Version=3;Journal Mode=WAL");
             con.Open();
             using (SqliteCommand cmd = con.CreateCommand())
             {
-                cmd.CommandText = "PRAGMA busy_timeout=10000; PRAGMA journal_mode=WAL;";
+                cmd.CommandText = "PRAGMA busy_timeout=10000;";
                 cmd.ExecuteNonQuery();
             }
             return con;

@@ -31,6 +31,25 @@ namespace Program.Tests
             Server.Start();
             Manager = Connect();
             PVStatic.Aplikace = new PVKernel.PVApplication(Manager);
+            Setting("Server", ServerName);
+        }
+
+        private const System.Reflection.BindingFlags Hidden = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Instance;
+        private static readonly System.Reflection.FieldInfo ConfigSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", Hidden);
+        // Mono's configuration system as it reads the test's App.config; once System.Web is
+        // loaded (HttpUtility) Mono puts its web configuration system, which does not, in its place.
+        private static readonly object ClientConfigSystem = System.Configuration.ConfigurationManager.AppSettings != null ? ConfigSystem.GetValue(null) : null;
+
+        /// <summary>
+        /// Sets one appSettings value of the test's configuration for this run, in the
+        /// configuration that Mono's System.Configuration has loaded.
+        /// </summary>
+        public static void Setting(string key, string value)
+        {
+            ConfigSystem.SetValue(null, ClientConfigSystem);
+            var config = (System.Configuration.Configuration)ClientConfigSystem.GetType().GetProperty("Configuration", Hidden).GetValue(ClientConfigSystem, null);
+            config.AppSettings.Settings.Remove(key);
+            config.AppSettings.Settings.Add(key, value);
         }
 
         public string ServerName { get { return "127.0.0.1," + Server.Port; } }
@@ -62,6 +81,8 @@ namespace Program.Tests
         {
             PVStatic.Aplikace = null;
             Server.Dispose();
+            // a later stand-in may get the same port: no pooled connection may lead to this one
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
         }
     }
 }

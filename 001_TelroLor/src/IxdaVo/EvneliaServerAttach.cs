@@ -111,7 +111,7 @@ namespace IxdaVo
             command.Parameters.AddWithValue("@cfilename", cfilename);
             command.Parameters.AddWithValue("@cext", Path.GetExtension(cfilename));
             command.Parameters.AddWithValue("@nporadi", n);
-            command.Parameters.AddWithValue("@coznaceni", Path.GetFileNameWithoutExtension(cfilename));
+            command.Parameters.AddWithValue("@coznaceni", coznaceni);
 
             SqlParameter parameter1 = command.Parameters.Add("@gobrazek", SqlDbType.Image);
 

@@ -120,6 +120,7 @@ namespace IxdaVo{
                 {
                     dtWwwkontakt = PVStatic.Manager.GetTableRowByID("wwwkontakt", "wwwkontakt", 0, "*");
                     DataRow row = dtWwwkontakt.NewRow();
+                    dtWwwkontakt.Rows.Add(row);
                        
                         if ( cprihljmeno == "Anonymous" || cheslo == "*****") 
                              row["cprihljmeno"] = cprihljmeno;

@@ -61,7 +61,7 @@ namespace IxdaVo
                     dtsaved = TelroLor.PVStatic.Manager.GetTableRowsByID("fvpol", "fvpol", "ifaktvydkey", ikey, "*,cast('' as char(10)) as DataRowState", "nporadi");
                     break;
                 case "FAKTPRIJ":
-                    dtsaved = TelroLor.PVStatic.Manager.GetTableRowsByID("fppol", "fppol", "ifaktvydkey", ikey, "*,cast('' as char(10)) as DataRowState", "nporadi");
+                    dtsaved = TelroLor.PVStatic.Manager.GetTableRowsByID("fppol", "fppol", "ifaktprijkey", ikey, "*,cast('' as char(10)) as DataRowState", "nporadi");
                     break;
                 case "SKLHLAV":
                     dtsaved = TelroLor.PVStatic.Manager.GetTableRowsByID("sklpol", "sklpol", "isklhlavkey", ikey, "*,cast('' as char(10)) as DataRowState", "nporadi");

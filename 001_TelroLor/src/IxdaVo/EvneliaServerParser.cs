@@ -136,7 +136,7 @@ namespace IxdaVo
                                     case "GETTABLE": result = EvneliaServerOB.GetTable(ctablename, calias, cfields, cwhere, corder);
                                         break;
                                     case "GETHEADER":
-                                    case "GETROWS":
+                                    case "GETITEMS":
                                         EvneliaServerParser.GetParamfromXml(par, "ikey", out rqsinnerxmlresult);
                                         if (!int.TryParse(rqsinnerxmlresult, out ikey))
                                         {

@@ -233,12 +233,14 @@ namespace IxdaVo
                     Image imgv = Image.FromStream(ms);
 
                     Image imgv1 = TelroLor.PVDBAttachments.ImageThumbnail(imgv, PictureThumbnailWidth, PictureThumbnailHeight);
-                    dt.Rows[0]["gattachment"] = imgv1;
+                    dt.Rows[0]["gattachment"] = new ImageConverter().ConvertTo(imgv1, typeof(byte[]));
+                    swtest = new StringWriter();
+                    dt.WriteXml(swtest, XmlWriteMode.WriteSchema);
             }
             /// Testovaci pojistka, kdybych neco zmekl, tak se stejnym zdůvodněním vyřadit image a musí to pustit   
             if (swtest.ToString().Length > EvneliaServerParser.MaxBuffer)
             {
-                dt.Rows[0]["gattachment"] = "";
+                dt.Rows[0]["gattachment"] = DBNull.Value;
                 swtest = new StringWriter();
                 dt.WriteXml(swtest, XmlWriteMode.WriteSchema);
             }

@@ -141,7 +141,7 @@ namespace IxdaVo
 
              int ni = 0;
              decimal nkurs = decimal.Zero;
-             if (dr["nkurs"] != System.DBNull.Value) decimal.Parse(dr["nkurs"].ToString());
+             if (dr["nkurs"] != System.DBNull.Value) nkurs = decimal.Parse(dr["nkurs"].ToString());
              decimal ycenabezdph = decimal.Zero;
              decimal ycenasdph = decimal.Zero;
 
@@ -247,7 +247,7 @@ namespace IxdaVo
                  cmaskacouvani = cmaskacouvani.Replace("RRRR", cr4);
                  cmaskacouvani = cmaskacouvani.Replace("RR", (nrok % 100).ToString().PadLeft(2, '0'));
 
-                 cmaskacouvani = cmaskacouvani.Replace("R", (nrok % 1000).ToString());
+                 cmaskacouvani = cmaskacouvani.Replace("R", (nrok % 10).ToString());
              }
              cmaskacouvani = cmaskacouvani.Replace("MM", cm2);
              bool blcislovaniradareal = PVStatic.Aplikace.Parameter.GetParameterBool("lCislovaniRada", cparamtyp);

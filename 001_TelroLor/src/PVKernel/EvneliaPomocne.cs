@@ -44,7 +44,9 @@ namespace PVKernel
 
         public static int LicenceCerpano(PVDBManager manager, string modul,int ndni)
         {
-            return (int)(manager.ExecuteScalar("select count(*) from androidlogin where  DATEDIFF(d,dlast,GETDATE())<" + ndni.ToString()));            
+            System.Data.SqlClient.SqlCommand cmd = manager.SqlCommand("select count(*) from androidlogin where  DATEDIFF(d,dlast,GETDATE())<" + ndni.ToString() + " and cmodul=@cmodul");
+            cmd.Parameters.AddWithValue("@cmodul", modul ?? "");
+            return (int)(manager.ExecuteScalar(cmd));            
         }
 
 
@@ -61,7 +63,7 @@ namespace PVKernel
             licenceFull = -9999;
             licenceRO = -9999;
 
-            DataTable data = PVStatic.Manager.GetTablebySQLCommand("firma", "select cobchnazev,cklicico,cico,cklic from firma");
+            DataTable data = manager.GetTablebySQLCommand("firma", "select cobchnazev,cklicico,cico,cklic from firma");
             if (data.Rows.Count > 0)
             {
                 string tckeyico = string.IsNullOrEmpty(data.Rows[0]["cklicico"].ToString().Trim()) ? data.Rows[0]["cIco"].ToString() : data.Rows[0]["cklicico"].ToString();

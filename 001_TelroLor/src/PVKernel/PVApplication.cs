@@ -489,7 +489,7 @@ select pristup.nPravo,
                 PVDBApplicationParameterSubset subset = null;
                 if (subset == null & lusermodul && locoduzivatel)
                 {
-                    object o1 = parameterSubset.Where(x => x.Modul == cmodul && x.IUcobdKey == Aplikace.IUcobdKey && x.IuzivatelID == Aplikace.Manager.UzivatelID);
+                    object o1 = parameterSubset.FirstOrDefault(x => x.Modul == cmodul && x.IUcobdKey == Aplikace.IUcobdKey && x.IuzivatelID == Aplikace.Manager.UzivatelID);
                     subset = o1 as PVDBApplicationParameterSubset;
                 }
                 if (subset == null)
@@ -516,7 +516,7 @@ select pristup.nPravo,
                     subset = null;
                     if (subset == null && lusermodul && !locoduzivatel)
                     {
-                        object o1 = parameterSubset.Where(x => x.Modul == cmodul && x.IUcobdKey == null && x.IuzivatelID == Aplikace.Manager.UzivatelID);
+                        object o1 = parameterSubset.FirstOrDefault(x => x.Modul == cmodul && x.IUcobdKey == null && x.IuzivatelID == Aplikace.Manager.UzivatelID);
                         subset = o1 as PVDBApplicationParameterSubset;
                     }
                     if (subset == null)
@@ -532,7 +532,7 @@ select pristup.nPravo,
                     {
                         if (subset != null)
                         {
-                            object o1 = parameterSubset.Where(x => x.Modul == cmodul && x.IUcobdKey == null && x.IuzivatelID == null);
+                            object o1 = parameterSubset.FirstOrDefault(x => x.Modul == cmodul && x.IUcobdKey == null && x.IuzivatelID == null);
                             subset = o1 as PVDBApplicationParameterSubset;
                         }
                         if (subset == null)

@@ -143,7 +143,7 @@ namespace SelvaZa
 
                 PVSupportWCF.WriteLoginAndroid(manager, cuser, cguid, nZaznam, cmodulid, cxmlset);
 
-                if (iduser == DBNull.Value)
+                if (iduser == null || iduser == DBNull.Value)
                 {
                     return PVSupportWCF.ERROR_SQLUSER;
                 }
