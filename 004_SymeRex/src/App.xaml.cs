@@ -67,6 +67,10 @@ namespace SymeRex
                     case "UDALOSTI":
                         CoSpustit = CoSpustitEnum.UdalostiInCalendar;
                         klicRegistru = "Calendar";
+                        if (args.Length > 3)
+                        {
+                            XmlSetFile = args[3];
+                        }
                         break;
                     case "SCHUZKY":
                         CoSpustit = CoSpustitEnum.UdalostiInCasOsa;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using SymeRex.Kalendar;
 using SymeRex.Schuzky;
-using SymeRex.Misc;
 using SymeRex.Data;
 
 namespace SymeRex

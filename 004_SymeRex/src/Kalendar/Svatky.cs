@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using LansaNor.Pohoda;
 using LansaNor.Tools;
 
 namespace SymeRex.Kalendar

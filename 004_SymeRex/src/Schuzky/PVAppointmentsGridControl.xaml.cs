@@ -1,6 +1,4 @@
 using SymeRex.Kalendar;
-using EvneliaJalralix.MVVM.View.MSWindow;
-using evneliaUDALib.Sys;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -774,7 +772,7 @@ namespace SymeRex.Schuzky
 
                 // Appointments not marked for all days are left out on Sundays and on holidays
                 // that have a name, and those marked OnlyDay5 are also left out on Saturdays.
-                if (appt.KdyJePracovniDen != KdyJePracovniDen.AllDays)
+                if (appt.KdyJePracovniDen != KdyJePracovniDen.All)
                 {
                     if (day.DayOfWeek == DayOfWeek.Sunday)
                         continue;
