@@ -29,7 +29,7 @@ CREATE TABLE androidlogin (iandroidloginkey int NOT NULL PRIMARY KEY, candroidid
     clogin varchar(50) NULL, dlast datetime NULL, cguid varchar(60) NULL, iuzivatelid int NULL, cmodul varchar(10) NULL, tstamp datetime NULL, iuzivid int NULL);
 CREATE TABLE wwwkontakt (iwwwkontaktkey int NOT NULL PRIMARY KEY, cprihljmeno varchar(50) NULL, cprihlheslo varchar(50) NULL, codberkid varchar(10) NULL,
     czkratka varchar(10) NULL, ckontaktid varchar(10) NULL, tstamp datetime NULL, iuzivid int NULL);
-CREATE TABLE adresa (iadresakey int NOT NULL PRIMARY KEY, czkratka varchar(10) NOT NULL, cnazev varchar(100) NULL, culice varchar(50) NULL, cmesto varchar(50) NULL,
+CREATE TABLE adresa (iadresakey int NOT NULL PRIMARY KEY, czkratka varchar(10) NOT NULL, cnazev varchar(100) NULL, cobchnazev varchar(100) NULL, culice varchar(50) NULL, cmesto varchar(50) NULL,
     cpsc varchar(6) NULL, tstamp datetime NULL, iuzivid int NULL);
 CREATE TABLE bankucet (ibankucetkey int NOT NULL PRIMARY KEY, iadresakey int NOT NULL, cbankaucet varchar(30) NULL, tstamp datetime NULL, iuzivid int NULL);
 CREATE TABLE koncodbe (ikoncodbekey int NOT NULL PRIMARY KEY, czkratka varchar(10) NOT NULL, codberkid varchar(10) NULL, cnazev varchar(100) NULL, tstamp datetime NULL, iuzivid int NULL);
@@ -40,21 +40,25 @@ CREATE TABLE attachment (iattachmentkey int NOT NULL PRIMARY KEY, calias varchar
 -- licence owner (no rows here make a licence key valid)
 CREATE TABLE firma (ifirmakey int NOT NULL PRIMARY KEY, cobchnazev varchar(100) NULL, cico varchar(12) NULL, cklicico varchar(12) NULL, cklic image NULL);
 
-CREATE TABLE kontakt (ikontaktkey int NOT NULL PRIMARY KEY, czkratka varchar(10) NOT NULL, ckontaktid varchar(10) NULL, cjmeno varchar(50) NULL,
-    cprijmeni varchar(50) NULL, cemail varchar(100) NULL, dnarozeni datetime NULL, tstamp datetime NULL, iuzivid int NULL, ilockuzivid int NULL, tlockdate datetime NULL);
+CREATE TABLE kontakt (ikontaktkey int NOT NULL PRIMARY KEY, czkratka varchar(10) NOT NULL, ckontaktid varchar(10) NULL, ctitulpred varchar(20) NULL, cjmeno varchar(50) NULL,
+    cprijmeni varchar(50) NULL, ctitulza varchar(20) NULL, cemail varchar(100) NULL, dnarozeni datetime NULL, tstamp datetime NULL, iuzivid int NULL, ilockuzivid int NULL, tlockdate datetime NULL);
 CREATE UNIQUE INDEX ix_kontakt_id ON kontakt (czkratka, ckontaktid);
-CREATE TABLE a_kontakt (ctyparchiv char(2) NOT NULL, ikontaktkey int NOT NULL, czkratka varchar(10) NOT NULL, ckontaktid varchar(10) NULL, cjmeno varchar(50) NULL,
-    cprijmeni varchar(50) NULL, cemail varchar(100) NULL, dnarozeni datetime NULL, tstamp datetime NULL, iuzivid int NULL, ilockuzivid int NULL, tlockdate datetime NULL,
+CREATE TABLE a_kontakt (ctyparchiv char(2) NOT NULL, ikontaktkey int NOT NULL, czkratka varchar(10) NOT NULL, ckontaktid varchar(10) NULL, ctitulpred varchar(20) NULL, cjmeno varchar(50) NULL,
+    cprijmeni varchar(50) NULL, ctitulza varchar(20) NULL, cemail varchar(100) NULL, dnarozeni datetime NULL, tstamp datetime NULL, iuzivid int NULL, ilockuzivid int NULL, tlockdate datetime NULL,
     iarchivkey int IDENTITY(1,1) PRIMARY KEY);
 
 -- orders: header, items, parameters
 CREATE TABLE objednav (iobjednavkey int NOT NULL PRIMARY KEY, cobjed varchar(20) NULL, cobjedpart varchar(50) NULL, cstavobjid varchar(10) NULL,
     cpohyb char(1) NULL, todplatnost datetime NULL, ddodan datetime NULL, lspokojen bit NULL, nsazba1 numeric(5,2) NULL, nsazba2 numeric(5,2) NULL,
     nkurs numeric(10,4) NULL, ykcsuma money NULL, ykccelkdph money NULL, nobjrada int NULL, istredid int NULL,
+    lzavazna bit NULL, ccinnostid varchar(10) NULL, coznaceni varchar(100) NULL, cnazev varchar(100) NULL, ckoncnazev varchar(100) NULL, mtext text NULL,
+    czkratka varchar(10) NULL, ckontaktid varchar(10) NULL,
     tstamp datetime NULL, iuzivid int NULL, ilockuzivid int NULL, tlockdate datetime NULL);
 CREATE TABLE a_objednav (ctyparchiv char(2) NOT NULL, iobjednavkey int NOT NULL, cobjed varchar(20) NULL, cobjedpart varchar(50) NULL, cstavobjid varchar(10) NULL,
     cpohyb char(1) NULL, todplatnost datetime NULL, ddodan datetime NULL, lspokojen bit NULL, nsazba1 numeric(5,2) NULL, nsazba2 numeric(5,2) NULL,
     nkurs numeric(10,4) NULL, ykcsuma money NULL, ykccelkdph money NULL, nobjrada int NULL, istredid int NULL,
+    lzavazna bit NULL, ccinnostid varchar(10) NULL, coznaceni varchar(100) NULL, cnazev varchar(100) NULL, ckoncnazev varchar(100) NULL, mtext text NULL,
+    czkratka varchar(10) NULL, ckontaktid varchar(10) NULL,
     tstamp datetime NULL, iuzivid int NULL, ilockuzivid int NULL, tlockdate datetime NULL, iarchivkey int IDENTITY(1,1) PRIMARY KEY);
 CREATE TABLE objpol (iobjpolkey int NOT NULL PRIMARY KEY, iobjednavkey int NOT NULL, ckod varchar(15) NULL, czakazid varchar(15) NULL, cnazev varchar(100) NULL,
     ctyp char(1) NULL, cmjednid varchar(5) NULL, ntypdphid int NULL, nmnozstvi numeric(12,3) NULL, nmnozdodan numeric(12,3) NULL, luspokojen bit NULL,
@@ -62,7 +66,7 @@ CREATE TABLE objpol (iobjpolkey int NOT NULL PRIMARY KEY, iobjednavkey int NOT N
 CREATE TABLE a_objpol (iarchivkey int NULL, iobjpolkey int NOT NULL, iobjednavkey int NOT NULL, ckod varchar(15) NULL, czakazid varchar(15) NULL, cnazev varchar(100) NULL,
     ctyp char(1) NULL, cmjednid varchar(5) NULL, ntypdphid int NULL, nmnozstvi numeric(12,3) NULL, nmnozdodan numeric(12,3) NULL, luspokojen bit NULL,
     lalternativa bit NULL, ykcjedn money NULL, ykcjedndph money NULL, nporadi int NULL, tstamp datetime NULL, iuzivid int NULL);
-CREATE TABLE objparam (iobjparamkey int NOT NULL PRIMARY KEY, iobjednavkey int NOT NULL, ckodpara varchar(10) NULL, cparam varchar(100) NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE objparam (iobjparamkey int NOT NULL PRIMARY KEY, iobjednavkey int NOT NULL, nporadi int NULL, ckodpara varchar(10) NULL, cparam varchar(100) NULL, tstamp datetime NULL, iuzivid int NULL);
 
 -- invoices and stock documents with their items (GETDOKLAD)
 CREATE TABLE faktvyd (ifaktvydkey int NOT NULL PRIMARY KEY, cdoklad varchar(20) NULL, nsazba1 numeric(5,2) NULL, nsazba2 numeric(5,2) NULL, tstamp datetime NULL, iuzivid int NULL);
@@ -79,3 +83,12 @@ CREATE TABLE sklkarta (isklkartakey int NOT NULL PRIMARY KEY, ctyp char(1) NOT N
 CREATE TABLE sklsort (csklsortid varchar(10) NOT NULL PRIMARY KEY, cnazev varchar(100) NULL);
 CREATE TABLE sklnmsort (cnadsortid varchar(10) NOT NULL, cpodsortid varchar(10) NOT NULL);
 CREATE TABLE sklmatka (isklkartakey int NOT NULL, ckoddite varchar(15) NOT NULL, ctyp char(1) NOT NULL, nmnozstvi numeric(12,3) NULL);
+
+-- SymeRex (004): events and their types, people, employees' birthdays
+CREATE TABLE cis_udalosti (icis_udalostikey int NOT NULL PRIMARY KEY, ccis_osobaid varchar(10) NULL, iuzivatelid int NULL, cnazevudid varchar(100) NULL,
+    tkdy datetime NULL, tdokdy datetime NULL, czkratka varchar(10) NULL, codberkid varchar(10) NULL, ckontaktid varchar(10) NULL, cmisto varchar(100) NULL,
+    mpoznamka text NULL, ccis_udalostitypid varchar(10) NULL, lsplneno bit NULL, lukol bit NULL, iuzividdo int NULL, dtermin datetime NULL, tstamp datetime NULL, iuzivid int NULL);
+CREATE TABLE cis_udalostityp (ccis_udalostitypid varchar(10) NOT NULL PRIMARY KEY, cnazev varchar(50) NULL, ncolor int NULL);
+CREATE TABLE cis_osoba (ccis_osobaid varchar(10) NOT NULL PRIMARY KEY, iuzivatelid int NULL, ctitulpred varchar(20) NULL, cjmeno varchar(50) NULL,
+    cprijmeni varchar(50) NULL, ctitulza varchar(20) NULL);
+CREATE TABLE mzosoby (imzosobykey int NOT NULL PRIMARY KEY, titul varchar(20) NULL, jmeno varchar(50) NULL, prijmeni varchar(50) NULL, titulza varchar(20) NULL, datnar datetime NULL);

@@ -27,6 +27,7 @@ namespace SymeRex
                     string ss = s.Substring(s.IndexOf("<Datum>") + "<Datum>".Length);
                     ss = ss.Substring(0, ss.IndexOf("</"));
                     DateTime dat = DateTime.ParseExact(ss, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                    Schuzky.StartDate = dat;
 
                 }
                 list.FilterTypyUdalosti = SymeRex.Schuzky.PVUserAppointment.LoadFilterTypyUdalosti(XmlFile);

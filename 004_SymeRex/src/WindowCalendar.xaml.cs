@@ -51,6 +51,7 @@ namespace SymeRex
                             // ParseExact throws FormatException unless the text is exactly
                             // two-digit day, month and four-digit year separated by dots.
                             DateTime datum = DateTime.ParseExact(d, "dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture);
+                            SymeRex.ActualDate = datum;
                         }
                     }
 

@@ -107,8 +107,8 @@ namespace SymeRex.Data
             // parameters.
             List<PVAppointment> appointments = new List<PVAppointment>();
             // The caller's condition is wrapped in parentheses so its OR terms cannot escape the
-            // lzavazna filter. It is added to the first stage only, so stages 2 and 3 are never
-            // filtered by it. The text is concatenated into the SQL as given.
+            // lzavazna filter. It is added to every stage. The text is concatenated into the SQL as
+            // given.
             string sqlcomm = @"
             select 'Etapa 1.' as cetapa,ccinnostid,iobjednavkey,cobjed,coznaceni,cnazev as cfirma,ckoncnazev,objednav.ddodan,mtext,
      ckontaktid,(select case when kontakt.ctitulpred='' then '' else rtrim(kontakt.ctitulpred)+' ' end+rtrim(kontakt.cjmeno)+
@@ -136,7 +136,8 @@ union all
                     isnull((select cparam from objparam where objparam.iobjednavkey = objednav.iObjednavKey and ckodpara ='MONVM' ),'') as cvedouci, 
                     isnull((select cparam from objparam where objparam.iobjednavkey = objednav.iObjednavKey and ckodpara ='MONPM' ),'') as cpoznamka	 
 	             from objednav  where lzavazna =1 
-
+                        " +
+                        (string.IsNullOrEmpty(where) ? "" : " and (" + where + ")") + @"
 				        and iObjednavKey in (select iobjednavkey from objparam where ckodpara like 'M2N%')
 union all
            select 'Etapa 3' as cetapa,ccinnostid,iobjednavkey,cobjed,coznaceni,cnazev as cfirma,ckoncnazev,objednav.ddodan,mtext,
@@ -150,7 +151,8 @@ union all
                     isnull((select cparam from objparam where objparam.iobjednavkey = objednav.iObjednavKey and ckodpara ='MONVM' ),'') as cvedouci, 
                     isnull((select cparam from objparam where objparam.iobjednavkey = objednav.iObjednavKey and ckodpara ='MONPM' ),'') as cpoznamka	 
 	             from objednav  where lzavazna =1 
-
+                        " +
+                        (string.IsNullOrEmpty(where) ? "" : " and (" + where + ")") + @"
 				        and iObjednavKey in (select iobjednavkey from objparam where ckodpara like 'M3N%') 
 						 
 

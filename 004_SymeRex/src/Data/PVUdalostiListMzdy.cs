@@ -81,8 +81,8 @@ select  day(datnar) as den,month(datnar) as mesic,year(datnar) as rok,rtrim(rtri
                     // is a multiple of 10 and is highlighted LightBlue.
                     if (mesic == from.Month)
                     {
-                        // A 29 February birthday in a non-leap target year throws here.
-                        DateTime pVDateTime = new DateTime(from.Year, mesic, den);
+                        // A 29 February birthday falls on 28 February in a common year.
+                        DateTime pVDateTime = new DateTime(from.Year, mesic, Math.Min(den, DateTime.DaysInMonth(from.Year, mesic)));
                         appointment.Start = pVDateTime;
                         // Ends at 23:55 of the same day, as a one-day event.
                         appointment.End = pVDateTime.AddDays(1).AddMinutes(-5);
@@ -94,7 +94,7 @@ select  day(datnar) as den,month(datnar) as mesic,year(datnar) as rok,rtrim(rtri
                     }
                     else
                     {
-                        DateTime pVDateTime = new DateTime(to.Year, mesic, den);
+                        DateTime pVDateTime = new DateTime(to.Year, mesic, Math.Min(den, DateTime.DaysInMonth(to.Year, mesic)));
                         appointment.Start = pVDateTime;
                         appointment.End = pVDateTime.AddDays(1).AddMinutes(-5);
                         appointment.Subject += " narozeniny " + (to.Year - rok).ToString();

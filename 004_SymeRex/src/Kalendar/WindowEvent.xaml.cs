@@ -22,15 +22,14 @@ namespace SymeRex.Kalendar
 
         /// <summary>
         /// Any "0:00" text is stripped from the times, and "23:55" is stripped from the end time,
-        /// so all-day items show dates only. Replace also hits those substrings inside other times:
-        /// 10:00 becomes "1".
+        /// so all-day items show dates only.
         /// </summary>
         public void SetEvent(PVAppointment ap)
         {
             this.TextSubject.Text = ap.Subject;
             this.TextBody.Text = ap.Body;
-            this.TextOd.Text = ap.Start.ToShortTimeString().Replace("0:00","") + " " + ap.Start.ToShortDateString() ;
-            this.TextDo.Text = ap.End.ToShortTimeString().Replace("0:00", "").Replace("23:55", "") + " " + ap.End.ToShortDateString();
+            this.TextOd.Text = (ap.Start.TimeOfDay == System.TimeSpan.Zero ? "" : ap.Start.ToShortTimeString()) + " " + ap.Start.ToShortDateString() ;
+            this.TextDo.Text = (ap.End.TimeOfDay == System.TimeSpan.Zero || ap.End.TimeOfDay == new System.TimeSpan(23, 55, 0) ? "" : ap.End.ToShortTimeString()) + " " + ap.End.ToShortDateString();
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -30,6 +30,9 @@ namespace SymeRex.Schuzky
         public PVAppointmentsGridControl()
         {
             InitializeComponent();
+            ComboBoxShowDaysInGrid.ItemsSource = PVToolsEnum.GetValuesAndDescriptions(typeof(ViewModeEnum));
+            ComboBoxShowDaysInGrid.DisplayMemberPath = "Value";
+            ComboBoxShowDaysInGrid.SelectedValuePath = "Key";
             this.Loaded += PVAppointmentsGridControl_Loaded;
         }
 
@@ -109,6 +112,11 @@ namespace SymeRex.Schuzky
                 // V designeru sem můžete přidat vzorová data nebo jen vynechat
                 return;
 
+            // The controls show the settings the window gave before it was loaded.
+            DatePicker.SelectedDate = StartDate;
+            ComboBoxShowDaysInGrid.SelectedValue = ShowDaysInGrid;
+            (ShowVedleSebe ? RadioButtonVedleSebe : RadioButtonPodSebou).IsChecked = true;
+            (SameTimeScaleforAllDays ? RadioButtonOsaAno : RadioButtonOsaNe).IsChecked = true;
             ShowAppointmentsInGrid();
         }
 
@@ -398,6 +406,7 @@ namespace SymeRex.Schuzky
 
                     // A holiday marks the date red and adds its name; otherwise Sunday is red and
                     // Saturday violet.
+                    Svatky.AddSvatky(day.Year);
                     Svatek? svatek = Svatky.NajdiSvatek(day);
 
                     if (svatek == null)
@@ -776,6 +785,7 @@ namespace SymeRex.Schuzky
                 {
                     if (day.DayOfWeek == DayOfWeek.Sunday)
                         continue;
+                    Svatky.AddSvatky(day.Year);
                     Svatek? svatek = Svatky.NajdiSvatek(day);
 
                     if (svatek != null && !string.IsNullOrEmpty(svatek.Nazev))  // nechci kreslit den, který je svátek
@@ -895,7 +905,7 @@ namespace SymeRex.Schuzky
                 if (ShowVedleSebe)
                 {
                     x = selectedUser.ShowInIndex;                                        
-                    y = 0;
+                    y = 1;
                 }
                 else
                 {
@@ -904,39 +914,43 @@ namespace SymeRex.Schuzky
                 }
             }
 
-            // Children are matched by row and column. In the side-by-side layout row 0 is the
-            // first day header spanning column 0, so a user column other than 0 in row 0 finds no
-            // match.
+            // Children are matched by row and column; side by side the user headers are in row 1.
             ScrollToGridCell(GridAppointments, ScrollAppointment, y, x);
         }
 
         private void DatePicker_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
+            StartDate = DatePicker.SelectedDate ?? StartDate;
             ShowAppointmentsInGrid();
         }
 
         private void ComboBoxShowDaysInGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            ShowDaysInGrid = (ViewModeEnum)(ComboBoxShowDaysInGrid.SelectedValue ?? ShowDaysInGrid);
             ShowAppointmentsInGrid();
         }
 
         private void RadioButtonPodSebou_Checked(object sender, RoutedEventArgs e)
         {
+            ShowVedleSebe = false;
             ShowAppointmentsInGrid();
         }
 
         private void RadioButtonVedleSebe_Checked(object sender, RoutedEventArgs e)
         {
+            ShowVedleSebe = true;
             ShowAppointmentsInGrid();
         }
 
         private void RadioButtonOsaAno_Checked(object sender, RoutedEventArgs e)
         {
+            SameTimeScaleforAllDays = true;
             ShowAppointmentsInGrid();
         }
 
         private void RadioButtonOsaNe_Checked(object sender, RoutedEventArgs e)
         {
+            SameTimeScaleforAllDays = false;
             ShowAppointmentsInGrid();
         }
 

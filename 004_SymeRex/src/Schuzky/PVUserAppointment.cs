@@ -173,6 +173,7 @@ namespace SymeRex.Schuzky
 
                     if (dt.DayOfWeek == DayOfWeek.Sunday) jePracovniDen = false;
 
+                    Svatky.AddSvatky(dt.Year);
                     Svatek svatek = Svatky.NajdiSvatek(dt);
                     if (svatek != null
                         && !string.IsNullOrEmpty( svatek.Nazev))

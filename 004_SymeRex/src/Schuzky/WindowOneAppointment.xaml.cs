@@ -20,10 +20,10 @@ namespace SymeRex.Schuzky
             TextSubject.Text = ap.Subject;
             TextBody.Text = ap.Body;
 
-            // Removing "0:00" hides a midnight time so an all-day start shows just the date.
-            TextOd.Text = ap.Start.ToShortTimeString().Replace("0:00", "") + " " + ap.Start.ToShortDateString();
-            // "23:55" is also removed, treating it like midnight as an end of day.
-            TextDo.Text = ap.End.ToShortTimeString().Replace("0:00", "").Replace("23:55", "") + " " + ap.End.ToShortDateString();
+            // A midnight time is left out so an all-day start shows just the date.
+            TextOd.Text = (ap.Start.TimeOfDay == System.TimeSpan.Zero ? "" : ap.Start.ToShortTimeString()) + " " + ap.Start.ToShortDateString();
+            // 23:55 is also left out, treating it like midnight as an end of day.
+            TextDo.Text = (ap.End.TimeOfDay == System.TimeSpan.Zero || ap.End.TimeOfDay == new System.TimeSpan(23, 55, 0) ? "" : ap.End.ToShortTimeString()) + " " + ap.End.ToShortDateString();
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
