@@ -134,28 +134,25 @@ namespace SqlServerStandIn
             }
         }
 
+        // LEFT and RIGHT: the first or last n characters
+        private static object Part(object[] args, bool left)
+        {
+            if (IsNull(args[0]) || IsNull(args[1])) return DBNull.Value;
+            string s = Convert.ToString(args[0], CultureInfo.InvariantCulture);
+            int n = Math.Max(0, Convert.ToInt32(args[1], CultureInfo.InvariantCulture));
+            return s.Length <= n ? s : left ? s.Substring(0, n) : s.Substring(s.Length - n);
+        }
+
         [SqliteFunction(Name = "tsql_left", Arguments = 2, FuncType = FunctionType.Scalar)]
         public class Left : SqliteFunction
         {
-            public override object Invoke(object[] args)
-            {
-                if (IsNull(args[0]) || IsNull(args[1])) return DBNull.Value;
-                string s = Convert.ToString(args[0], CultureInfo.InvariantCulture);
-                int n = Math.Max(0, Convert.ToInt32(args[1], CultureInfo.InvariantCulture));
-                return s.Length <= n ? s : s.Substring(0, n);
-            }
+            public override object Invoke(object[] args) { return Part(args, true); }
         }
 
         [SqliteFunction(Name = "tsql_right", Arguments = 2, FuncType = FunctionType.Scalar)]
         public class Right : SqliteFunction
         {
-            public override object Invoke(object[] args)
-            {
-                if (IsNull(args[0]) || IsNull(args[1])) return DBNull.Value;
-                string s = Convert.ToString(args[0], CultureInfo.InvariantCulture);
-                int n = Math.Max(0, Convert.ToInt32(args[1], CultureInfo.InvariantCulture));
-                return s.Length <= n ? s : s.Substring(s.Length - n);
-            }
+            public override object Invoke(object[] args) { return Part(args, false); }
         }
 
         [SqliteFunction(Name = "object_id", Arguments = 1, FuncType = FunctionType.Scalar)]
