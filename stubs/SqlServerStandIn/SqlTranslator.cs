@@ -318,18 +318,26 @@ namespace SqlServerStandIn
             }
         }
 
+        // positions of the tokens that stand directly inside the parentheses open..close
+        private static List<int> TopLevel(List<Tok> toks, int open, int close, Predicate<Tok> which)
+        {
+            List<int> found = new List<int>();
+            int depth = 0;
+            for (int j = open; j < close; j++)
+            {
+                if (toks[j].IsP("(")) depth++;
+                if (toks[j].IsP(")")) depth--;
+                if (depth == 1 && which(toks[j])) found.Add(j);
+            }
+            return found;
+        }
+
         // cast(expr as type[(p[,s])]) [as] alias
         private static void Cast(List<Tok> toks, int i, Dictionary<string, string> casttypes)
         {
             int open = Next(toks, i);
             int close = Matching(toks, open);
-            int depth = 0, asat = -1;
-            for (int j = open; j < close; j++)
-            {
-                if (toks[j].IsP("(")) depth++;
-                if (toks[j].IsP(")")) depth--;
-                if (depth == 1 && toks[j].Is("as")) asat = j;
-            }
+            int asat = TopLevel(toks, open, close, t => t.Is("as")).DefaultIfEmpty(-1).Last();
             if (asat < 0) return;
             int typeat = Next(toks, asat);
             string tsqltype = string.Concat(toks.Skip(typeat).Take(close - typeat).Select(x => x.Text)).Trim();
@@ -350,13 +358,7 @@ namespace SqlServerStandIn
         {
             int open = Next(toks, i);
             int close = Matching(toks, open);
-            int depth = 0, comma = -1;
-            for (int j = open; j < close; j++)
-            {
-                if (toks[j].IsP("(")) depth++;
-                if (toks[j].IsP(")")) depth--;
-                if (depth == 1 && toks[j].IsP(",")) { comma = j; break; }
-            }
+            int comma = TopLevel(toks, open, close, t => t.IsP(",")).DefaultIfEmpty(-1).First();
             if (comma < 0) return;
             string type = string.Concat(toks.Skip(open + 1).Take(comma - open - 1).Select(x => x.Text)).Trim();
             toks.RemoveRange(open + 1, comma - open - 1);
