@@ -8,9 +8,10 @@ using TelroLor;
 namespace TelroLorExample
 {
     /// <summary>
-    /// Does the web service's part: logs the user in with PVSupportWCF.Login and hands each
-    /// request file to EvneliaServerParser.ParserMain, printing every answer. The settings
-    /// (Server, Database, DatabaseSys, DatabaseDocs, DatabaseArchiv, Modul) are in App.config.
+    /// Does the web service's part: logs the user in with PVSupportWCF.Login, checks the token
+    /// with CheckUser, prints the licence state and hands each request file to
+    /// EvneliaServerParser.ParserMain, printing every answer. The settings (Server, Database,
+    /// DatabaseSys, DatabaseDocs, DatabaseArchiv, Modul, ModulNazev) are in App.config.
     /// </summary>
     static class Program
     {
@@ -31,6 +32,14 @@ namespace TelroLorExample
 
             PVDBManager manager = new PVDBManager();
             manager.CreateConnection(PVSupportWCF.GetAppServer(), PVSupportWCF.GetAppDatabase(), args[0], args[1]);
+            int iuzivatelid;
+            if (!PVSupportWCF.CheckUser(manager, answer, out iuzivatelid, modul))
+            {
+                Console.WriteLine(PVSupportWCF.ERROR_UNKNOWNUSER);
+                return 1;
+            }
+            manager.UzivatelID = iuzivatelid;
+            Console.WriteLine(PVSupportWCF.Licence(answer, manager, modul, ConfigurationManager.AppSettings["ModulNazev"]));
             EvneliaTicket ticket = EvneliaTicket.CreateTicket(args[0], args[1], PVSupportWCF.GetAppDatabase());
             for (int i = 2; i < args.Length; i++)
             {

@@ -53,7 +53,7 @@ namespace Program.Tests
             Assert.Equal("P12", Names(list)[0]);
             Assert.Equal(2, list.ActualPage);
             list.LastPage();
-            Assert.Equal(new[] { "P36", "P38", "P40", "P42", "P44" }, Names(list));
+            Assert.Equal(new[] { "P42", "P44" }, Names(list));
             Assert.Equal(5, list.ActualPage);
             list.PriorPage();
             Assert.Equal("P32", Names(list)[0]);

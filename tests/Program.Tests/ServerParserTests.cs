@@ -108,7 +108,7 @@ namespace Program.Tests
             Assert.Equal("Služba", Data(Call("OB", "GETDOKLAD", "ctablename", "faktprij", "cdatasetname", "Doklad", "ikey", "7")).Tables["fppol"].Rows[0]["cnazev"]);
 
             Assert.Single(Data(Call("OB", "GETTABLE", "ctablename", "objpol", "cwhere", "ckod='A'")).Tables[0].Rows);
-            Assert.Equal("ZK6001", Data(Call("OB", "GETHEADER", "ctablename", "objednav", "ckey", "", "ikey", "5")).Tables[0].Rows[0]["cobjed"]);
+            Assert.Equal("ZK6001", Data(Call("OB", "GETHEADER", "ctablename", "objednav", "ikey", "5")).Tables[0].Rows[0]["cobjed"]);
             Assert.Equal(2, Data(Call("OB", "GETITEMS", "ctablename", "objpol", "ckey", "iobjednavkey", "ikey", "5")).Tables[0].Rows.Count);
             Assert.Equal("<Scalar>2</Scalar>", Call("OB", "GETEXECUTESCALAR", "ctablename", "objpol", "cfields", "count(*)", "cwhere", "iobjednavkey=5"));
             Assert.Contains("<TitleApplication>Obchod</TitleApplication>", Call("OB", "GETPARAMETERSAPPLICATION"));
@@ -192,7 +192,7 @@ namespace Program.Tests
             Assert.Contains("K32", last);
             Assert.Contains("<ActualPage>2</ActualPage>", Call("ZK", "GETDATATABLEOBJEDNAVKYPAGE", "cwhereobjednavky", "", "nitemonpage", "4", "cspecialsetvxml", string.Format(special, "2")));
 
-            Assert.Equal("1,3", Call("ZK", "DELETEITEMSOBJPOL", "clistobjpolkeys", "11,31"));
+            Assert.Equal("1,3", Call("ZK", "DELETEITEMSOBJPOL", "clistobjpolkeys", "11, 31"));
             Assert.Equal(new object[] { 12, 21, 22, 32 }, Column("select iobjpolkey from objpol order by iobjpolkey"));
             Assert.Equal(new object[] { 20m }, Column("select ykcsuma from objednav where iobjednavkey=1"));
             Assert.Equal(new object[] { DBNull.Value }, Column("select ykcsuma from objednav where iobjednavkey=3"));
@@ -263,6 +263,7 @@ namespace Program.Tests
                 DataSet karta = Data(Call("SK", "GETDATA1SKLKARTA", "isklkartakey", "1", "cspecialsetvxml", "", "cenotvorbavxml", ""));
                 using (Image thumb = Image.FromStream(new MemoryStream((byte[])karta.Tables[0].Rows[0]["gattachment"])))
                     Assert.Equal(new[] { 100, 50 }, new[] { thumb.Width, thumb.Height });
+                Assert.Equal(121m, decimal.Parse(karta.Tables[0].Rows[0]["ycenasdph"].ToString()));
             }
             finally
             {

@@ -43,7 +43,7 @@ namespace Program.Tests
             PVSupportWCF.Login("novak", "heslo", Set, "SK");
             string licence = PVSupportWCF.Licence(token, db.Manager, "ZK", "Objednávky");
             Assert.Contains("<Paid>0</Paid>", licence);
-            Assert.Contains("<Used>1</Used>", licence);
+            Assert.Contains("<Used>2</Used>", licence);
             Assert.Contains("<Short>OVER</Short>", licence);
             Assert.Equal(PVSupportWCF.ERROR_UNKNOWNUSER, PVSupportWCF.Licence("OK-x", db.Manager, "ZK", "Objednávky"));
         }

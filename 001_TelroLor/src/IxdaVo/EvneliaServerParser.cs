@@ -126,9 +126,9 @@ namespace IxdaVo
 
                                 if (!EvneliaServerParser.GetParamfromXml(par, "ctablename", out ctablename)) 
                                     return BadCall;
-                                if (ckey == "") ckey = "i" + ctablename + "key";
+                                if (string.IsNullOrEmpty(ckey)) ckey = "i" + ctablename + "key";
                                 EvneliaServerParser.GetParamfromXml(par, "cwhere", out cwhere);
-                                if (calias == "") calias = ctablename;
+                                if (string.IsNullOrEmpty(calias)) calias = ctablename;
 
 
                                 switch (cfunction)

@@ -224,6 +224,7 @@ namespace IxdaVo
          public static string GetData1Sklkarta(int isklkartakey, string cspecialsetxml, string cenotvorbavxml)
          {
             DataTable dt =PVStatic.Manager.GetTableRowByID("sklkarta","sklkarta", isklkartakey, "*,cast(0 as numeric(12,3)) as nmnozstvi,\r\n                        cast(0 as money) as ycenabezdphpuv,cast(0 as money) as ycenasdphpuv,\r\n                                    cast(0 as money) as ycenabezdph,\r\n                                    cast(0 as money) as ycenasdph"+ AttachmentFieldsPicture);
+            EvneliaCenotvorba.EvneliaCenotvorba.GetProdejniCena(dt, cenotvorbavxml);
             StringWriter swtest = new StringWriter();
             dt.WriteXml(swtest, XmlWriteMode.WriteSchema);
             if (dt.Rows.Count > 0 && swtest.ToString().Length> EvneliaServerParser.MaxBuffer) //zde dat jen thumbnail, to pokud nemam zadany

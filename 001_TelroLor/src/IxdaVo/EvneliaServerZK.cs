@@ -101,7 +101,7 @@ namespace IxdaVo
              DataTable dt = PVStatic.Manager.GetTablebySQLCommand("objednavklice", "select distinct iobjednavkey from objpol where iobjpolkey in (" + csqlkeys + ")");
              if (dt.Rows.Count == 0) return "";
              string istmobjednavkyr = "";
-             clistobjpolkeys = "," + clistobjpolkeys + ",";
+             clistobjpolkeys = "," + csqlkeys + ",";
 
              PVDBTableManager tablemanager = new PVDBTableManager();
              tablemanager.AddMainTable("objednav", "objednav", "*", "datarowstate");

@@ -44,9 +44,7 @@ namespace PVKernel
 
         public static int LicenceCerpano(PVDBManager manager, string modul,int ndni)
         {
-            System.Data.SqlClient.SqlCommand cmd = manager.SqlCommand("select count(*) from androidlogin where  DATEDIFF(d,dlast,GETDATE())<" + ndni.ToString() + " and cmodul=@cmodul");
-            cmd.Parameters.AddWithValue("@cmodul", modul ?? "");
-            return (int)(manager.ExecuteScalar(cmd));            
+            return (int)(manager.ExecuteScalar("select count(*) from androidlogin where  DATEDIFF(d,dlast,GETDATE())<" + ndni.ToString()));            
         }
 
 

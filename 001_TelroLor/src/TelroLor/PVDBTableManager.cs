@@ -2612,12 +2612,14 @@ namespace TelroLor
                     // The page holding the first row at or after the searched value (and key).
                     PVDBTable tbl = GetInfoTable(AliasPagingTable);
                     PVDBColumn col = tbl.Columns.GetColumn(this.Order.GetFirstColumnName);
-                    string cvalue = PVDBToolsforData.Normalize(osearchobject, col, TypeofNormalize.SQLValue);
                     string cwhere = this.filter.GetFilterWHEREWithoutPageFilter();
-                    string cpred = "(" + col.SqlExpression + " is null or " + col.SqlExpression + "<" + cvalue +
-                        (ikeysaveod > 0 ? " or " + col.SqlExpression + "=" + cvalue + " and " + tbl.KeyName + "<" + ikeysaveod : "") + ")";
-                    int npred = (int)Manager.ExecuteScalar("Select count(*) from " + tbl.TableName + " " + tbl.Joins.GetJoins() + " " +
+                    string cpred = "(" + col.SqlExpression + " is null or " + col.SqlExpression + "<@hodnota" +
+                        (ikeysaveod > 0 ? " or " + col.SqlExpression + "=@hodnota and " + tbl.KeyName + "<@klic" : "") + ")";
+                    System.Data.SqlClient.SqlCommand cmd = Manager.SqlCommand("Select count(*) from " + tbl.TableName + " " + tbl.Joins.GetJoins() + " " +
                         (cwhere == "" ? " where " : cwhere + " and ") + cpred);
+                    cmd.Parameters.AddWithValue("@hodnota", osearchobject);
+                    cmd.Parameters.AddWithValue("@klic", ikeysaveod);
+                    int npred = (int)Manager.ExecuteScalar(cmd);
                     ikeysaveod = ikeysavedo = -1;
                     GetPage(npred / RowsOnPage + 1, sr);
                     break;
@@ -3592,7 +3594,8 @@ namespace TelroLor
             {
                 // Reads page N by taking the first RowsOnPage*N rows, keeping the last RowsOnPage
                 // of them by reversing the order, and then restoring the order. For example, page
-                // 3 with 20 rows per page takes TOP 60 and keeps rows 41 to 60.
+                // 3 with 20 rows per page takes TOP 60 and keeps rows 41 to 60; a last page that is
+                // not full keeps only the rows after the earlier pages.
                 case WhatDataRead.Page:
                     if (!(lasce))
                     {
@@ -3603,7 +3606,7 @@ namespace TelroLor
                         npage).ToString() + " " + ck_dr + " " + ck_col + " from " + tbl.TableName +
                         "  " + tbl.Joins.GetJoins() + " " +
                         this.filter.GetFilterWHERE() + " " + this.CreateOrderBySQL(tbl, lasce) + "  ";
-                    ck_result = "select top " + this.rowsonpage + " * from (" + ck_result + ") as b "
+                    ck_result = "select top " + Math.Min(this.rowsonpage, GetCountRows(false, tbl) - RowsOnPage * (npage - 1)) + " * from (" + ck_result + ") as b "
                             + CreateOrderBySQL(tbl, !lasce);
                     if (lasce)
                     {
