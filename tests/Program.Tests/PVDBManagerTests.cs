@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Linq;
 using TelroLor;
 using Xunit;
 
@@ -82,14 +83,18 @@ namespace Program.Tests
 
             Assert.Equal(1, M.InsertRow("kontakt", "czkratka,cprijmeni", "'A','Novák'", TypeofArchive.AddNew));
             Assert.Equal(1, M.UpdateRowByID("kontakt", "cprijmeni='Nová'", 1, TypeofArchive.Edit));
+            Assert.Equal(1, M.UpdateRowByID("kontakt", "cjmeno='Jana'", 1));
             Assert.Equal(1, M.UpdateRows("kontakt", "cjmeno='Eva'", "czkratka='A'", TypeofArchive.Edit));
             Assert.Equal("Eva Nová", M.GetTableRowByID("kontakt", "k", 1, "cjmeno,cprijmeni").Rows[0][0] + " " + M.GetTableRowByID("kontakt", "k", 1, "cprijmeni").Rows[0][0]);
             Assert.Equal(1, M.DeleteRowByID("kontakt", 1, TypeofArchive.Delete));
+            Assert.Equal(1, M.InsertRow("kontakt", "czkratka,cprijmeni", "'B','Malý'"));
+            Assert.Equal(1, M.DeleteRows("kontakt", "czkratka='B'", TypeofArchive.Delete));
             Assert.Equal(0, Count(""));
 
             DataTable archive = M.GetTablebySQLCommand("a", "select ctyparchiv,cprijmeni from a_kontakt order by iarchivkey");
-            Assert.Equal(new[] { "N", "E", "E", "D" }, new[] { archive.Rows[0][0], archive.Rows[1][0], archive.Rows[2][0], archive.Rows[3][0] });
+            Assert.Equal(new object[] { "N", "E", "E", "D", "D" }, archive.Rows.Cast<DataRow>().Select(r => r[0]).ToArray());
             Assert.Equal("Nová", archive.Rows[3][1]);
+            Assert.Equal("Malý", archive.Rows[4][1]);
         }
 
         [Fact]

@@ -52,6 +52,11 @@ namespace Program.Tests
             list.NextPage();
             Assert.Equal("P12", Names(list)[0]);
             Assert.Equal(2, list.ActualPage);
+            List<string> opened = new List<string>();
+            list.OnEditRow += (s, e) => opened.Add(e.TypeofEDN + " " + e.IKey);
+            list.EditRow();
+            list.PreviewRow();
+            Assert.Equal(new[] { "Edit 88", "Preview 88" }, opened);
             list.LastPage();
             Assert.Equal(new[] { "P42", "P44" }, Names(list));
             Assert.Equal(5, list.ActualPage);
@@ -168,6 +173,7 @@ namespace Program.Tests
             Assert.True(form.SaveRow());
 
             Assert.Equal(4, form.IKeyforMainTable);
+            Assert.Equal(new object[] { DBNull.Value }, Column("select ilockuzivid from objednav where iobjednavkey=2"));
             Assert.Equal(new object[] { "O2" }, Column("select cobjed from objednav where iobjednavkey=4"));
             Assert.Equal(new object[] { "K1", "K2" }, Column("select ckod from objpol where iobjednavkey=4 order by ckod"));
             Assert.Equal(2, Column("select ckod from objpol where iobjednavkey=2").Length);
@@ -196,7 +202,8 @@ namespace Program.Tests
         public void EditingLocksTheRecordUntilItEnds()
         {
             PVDBTableManager form = Orders();
-            form.EditAble = true;
+            form.GetDataRow(new PVDBFormEditArgs(2, TypeofEDN.Edit, null, null));
+            Assert.True(form.EditAble);
             Assert.Equal(new object[] { 9999 }, Column("select ilockuzivid from objednav where iobjednavkey=2"));
             Assert.False(db.Connect().LockTable(form.GetInfoTable("objednav"), 5, out DateTime? refused));
 

@@ -93,6 +93,14 @@ namespace Program.Tests
         }
 
         [Fact]
+        public void ReportIsFoundInTheReportFolderThatWasSet()
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(db.Folder, "faktura.rdlc"), "<Report />");
+            PVStatic.Aplikace.CestaSestav = db.Folder + System.IO.Path.DirectorySeparatorChar;
+            Assert.Equal(db.Folder + System.IO.Path.DirectorySeparatorChar, PVStatic.Aplikace.GetCestaSestavy("faktura"));
+        }
+
+        [Fact]
         public void ModuleRightsPreferTheUserOverItsGroupAndLoginFindsTheUser()
         {
             Sql("insert into uzivatel (iuzivatelid,iuzivatelkey,clogin) values (7,70,'novak')");

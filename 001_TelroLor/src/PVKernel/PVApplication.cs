@@ -100,7 +100,7 @@ namespace PVKernel
         //tato metoda vrací cestu k sestavám
         public string GetCestySestav(string sestava)
         {
-            return @"E:\csharp\WPF\Reports\";
+            return cestasestav;
         }
 
         //vrací úplnou cestu podle zadané sestavy

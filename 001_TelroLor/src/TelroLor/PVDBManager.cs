@@ -1113,8 +1113,8 @@ namespace TelroLor
         /// <returns></returns>
         public int DeleteRows(string ctablename, string cwhere, TypeofArchive tof)
         {
+            if (tof != TypeofArchive.None) { SaveToArchive(ctablename, GetListKeys(ctablename, cwhere), tof); }
             if (cwhere != "") { cwhere = " WHERE " + cwhere; }
-            if (tof != TypeofArchive.None) { SaveToArchive(ctablename, cwhere, tof); }
             return ExecuteNonQuery(string.Format("DELETE FROM {0} {1}", ctablename, cwhere));
         }
 
@@ -1235,7 +1235,7 @@ namespace TelroLor
 
             int rows = ExecuteNonQuery(string.Format("Update {0} Set {1} where {3}={2}", ctablename, cupdateset, ikey, CreateKeyName(ctablename)));
 
-            if (rows > 0)
+            if (rows > 0 && tof != TypeofArchive.None)
             {
                 SaveToArchive(ctablename, ikey, tof);
             }

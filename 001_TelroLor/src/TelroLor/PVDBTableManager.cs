@@ -1020,6 +1020,7 @@ namespace TelroLor
 
                 if (IKeyforMainTable > 0)
                 {
+                    EditRow(this, new PVDBFormEditArgs(IKeyforMainTable, TypeofEDN.Edit, Filter, Order));
                 }
                 else
                 {
@@ -1036,6 +1037,7 @@ namespace TelroLor
 
                 if (IKeyforMainTable > 0)
                 {
+                    EditRow(this, new PVDBFormEditArgs(IKeyforMainTable, TypeofEDN.Preview, Filter, Order));
                 }
                 else
                 {
@@ -1269,6 +1271,7 @@ namespace TelroLor
                         return;
                     }
                 }
+                UnlockTable(); // the source record's lock; the duplicate is a new record
                 ikeyformaintable = -1;
               
                 ClearDataSet(false, true);
@@ -2091,7 +2094,7 @@ namespace TelroLor
             if (IKeyforMainTable > 0)
             {
                 GetDataRow(WhatDataRead.Current);
-                EditAble = typeofedn == TypeofEDN.Edit;
+                EditAble = pvdbfeargs.TypeofEDN == TypeofEDN.Edit;
             }
             else
             {
@@ -2582,6 +2585,7 @@ namespace TelroLor
             // The dmy date format is set before the query so that date literals in the filter are
             // read as day-month-year.
             tbl.FillTable("set dateformat dmy" + Environment.NewLine + ck1);/*Aby se nenačítala vždy celá informace a rychle fungovalo i ve VPN*/
+            SetKeyforPagingRow();
         }
 
         #endregion
@@ -2777,6 +2781,15 @@ namespace TelroLor
         /// exit and enter events around the move. A result of -1 becomes None and no enter events
         /// follow.
         /// </summary>
+        /// <summary>
+        /// The list's current row is the record a form opens: its key becomes IKeyforMainTable,
+        /// 0 when the list has no current row.
+        /// </summary>
+        private void SetKeyforPagingRow()
+        {
+            PVDBTable tbl = GetInfoTable(AliasPagingTable);
+            ikeyformaintable = (tbl.ActualDataRow == null ? 0 : (int)tbl.ActualDataRow[tbl.KeyName]);
+        }
         public WhatDataRead Move(WhatDataRead what, bool moveinchild)
         {
             if (what == WhatDataRead.None)
@@ -2823,6 +2836,10 @@ namespace TelroLor
             if (pos3 > -1)
             {
                 infotable.Setposition(pos3);
+                if (IsPageActual)
+                {
+                    SetKeyforPagingRow();
+                }
                 int nm = infotable.DataTable.Rows.Count;
                 if (what == WhatDataRead.Next && pos3 == pos2)
                 {
