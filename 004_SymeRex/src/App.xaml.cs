@@ -31,7 +31,7 @@ namespace SymeRex
             
             string _pwdlog = "";
             string[] args = Environment.GetCommandLineArgs();
-            if(args.Length==1) return;
+            if(args.Length==1) { Current.Shutdown(1); return; }
             if (args[1] == "-r")
             {
                 string klicRegistru="";
@@ -89,6 +89,7 @@ namespace SymeRex
                 if (key == null)
                 {
                     MessageBox.Show("Nenalezeny startovací hodnoty v registru");
+                    Current.Shutdown();
                     return;
                 }
                 dbname = key.GetValue("DatabaseFirmy").ToString();
@@ -123,6 +124,7 @@ namespace SymeRex
             if (!File.Exists(setupFileName))
             {
                 MessageBox.Show("Nenalezen soubor " + setupFileName);
+                Current.Shutdown();
                 return;
             }
             IniFile myIni = new IniFile(setupFileName);
@@ -135,6 +137,8 @@ namespace SymeRex
             if (!PVStatic.Manager.IsConnect)
             {
                 MessageBox.Show("Nepodařilo se připojit na server " + server + " a databázi " + dbname + ".");
+                Current.Shutdown();
+                return;
             }
 
             string loginSql = login.Replace("'", "''");
@@ -146,6 +150,7 @@ namespace SymeRex
             if (uzivatelId == null)
             {
                 MessageBox.Show("Neznámý uživatel "+login+".");
+                Current.Shutdown();
                 return;
             }
 

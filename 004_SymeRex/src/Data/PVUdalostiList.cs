@@ -50,6 +50,7 @@ namespace SymeRex.Data
 
             foreach (DataRow row in table.Rows)
             {
+                if (row["tkdy"] == DBNull.Value) continue;
                 SymeRex.Kalendar.PVAppointment myAppointment = new SymeRex.Kalendar.PVAppointment();
                 myAppointment.ID = (int)row["icis_udalostikey"];
                 Color barva;

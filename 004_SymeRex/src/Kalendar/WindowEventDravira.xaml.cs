@@ -50,6 +50,9 @@ namespace SymeRex.Kalendar
         {
             this.TextBody.Text = ap.Body;
             this.iobjednavkey = ap.ID;
+            // The order's stages are loaded first: an order without stages yet is planned here too.
+            string sql = "select * from objparam where iobjednavkey= " + this.iobjednavkey.ToString();
+            this.dtTableObjparam = this.manager.GetTablebySQLCommand("objednav", sql);
             List<PVAppointment> objeds = this.eventsfrajt.GetAppointments("objednav.iobjednavkey=" + this.iobjednavkey.ToString());
             if (objeds.Count == 0)
             {
@@ -61,8 +64,6 @@ namespace SymeRex.Kalendar
             this.TextBody.Text = objeds[0].Body;
 
 
-            string sql = "select * from objparam where iobjednavkey= " + this.iobjednavkey.ToString();
-            this.dtTableObjparam = this.manager.GetTablebySQLCommand("objednav", sql);
             if (this.dtTableObjparam == null || this.dtTableObjparam.Rows.Count == 0)
             {
                 return;

@@ -84,7 +84,8 @@ namespace SymeRex.RTFEditor
             dialog = new ELTAVELFindandReplaceDialog(Window.GetWindow(this)) { Owner = Window.GetWindow(this) };
             dialog.FindText += (s, e) => e.Handled = Find(e);
             dialog.ReplaceText += (s, e) => e.Handled = Replace(e);
-            dialog.ReplaceAllText += (s, e) => { while (Replace(e)) { } };
+            // Replace all starts at the beginning of the document, so matches before the caret go too.
+            dialog.ReplaceAllText += (s, e) => { Selection.Select(Document.ContentStart, Document.ContentStart); while (Replace(e)) { } };
             dialog.EndFindandReplace += (s, e) => dialog = null;
             dialog.Show();
         }
