@@ -18,7 +18,7 @@ namespace Program.Tests
             string dir = TestDir.New();
             string data = Path.Combine(dir, "data.xml");
             File.WriteAllText(data, "<Data><Radek><kod>A1</kod><nazev>Jablko</nazev></Radek>"
-                + "<Radek><kod>A2</kod><nazev>Hruška</nazev></Radek><Radek><kod>A3</kod><nazev>Švestka</nazev></Radek></Data>");
+                + "<Radek><kod>A2</kod><nazev>Hruška</nazev></Radek><Radek><kod>A3</kod><nazev>Švestka</nazev></Radek><Radek><kod>A4</kod><nazev>Meruňka</nazev></Radek></Data>");
             string struktura = "kod|s|10|0|Kód zboží\r\nnazev|s|50|0|Název";
             string xlsx = Path.Combine(dir, "out.xlsx");
 
@@ -36,7 +36,7 @@ namespace Program.Tests
                 Assert.Equal(new[] { "Kód zboží", "Název" }, first[0]);
                 Assert.Equal(new[] { "A2", "Hruška" }, first[2]);
                 var second = Rows(sheets[1]);
-                Assert.Equal(2, second.Length);
+                Assert.Equal(3, second.Length);
                 Assert.Equal(new[] { "A3", "Švestka" }, second[1]);
             }
         }

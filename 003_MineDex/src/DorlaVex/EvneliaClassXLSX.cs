@@ -172,9 +172,9 @@ namespace DorlaVex
 
                 sheetData.AppendChild(dataRow);
                 // True after every RadkuNaList-th data row. With 35000 it fires after rows 34999,
-                // 69999 and so on, counting from zero. When the row count is an exact multiple, an
-                // empty last sheet is left, holding only the repeated header if one is enabled.
-                if ((i % RadkuNaList) == (RadkuNaList - 1))
+                // 69999 and so on, counting from zero, but not after the last row, so no empty
+                // sheet is left when the row count is an exact multiple.
+                if ((i % RadkuNaList) == (RadkuNaList - 1) && i < dt.Rows.Count - 1)
                 {
                     // The document is saved, closed and reopened before each new sheet. The sheet
                     // just written is flushed to the file and the next one starts in a fresh part.
