@@ -91,8 +91,8 @@ namespace SqlServerStandIn
             return list;
         }
 
-        private static readonly string[] StatementStarts = { "insert", "update", "delete", "declare", "use", "alter", "create", "drop", "commit", "rollback" };
-        private static readonly string[] SetOptions = { "dateformat", "fmtonly", "nocount", "no_browsetable", "language", "xact_abort", "ansi_nulls", "ansi_warnings", "quoted_identifier", "arithabort", "concat_null_yields_null", "textsize", "lock_timeout", "implicit_transactions", "transaction", "rowcount" };
+        private static readonly string[] StatementStarts = { "insert", "update", "delete", "declare", "use", "create" };
+        private static readonly string[] SetOptions = { "dateformat", "fmtonly" };
 
         /// <summary>
         /// Splits a batch into statements: at ';' and before a line that starts a new statement.
@@ -149,8 +149,7 @@ namespace SqlServerStandIn
             if (StatementStarts.Contains(w)) return true;
             string next = NextWord(toks, i);
             if (w == "set") return next != null && (SetOptions.Contains(next) || next.StartsWith("@"));
-            if (w == "begin" || w == "save") return next != null && next.StartsWith("tran");
-            if (w == "select") return firstword == "declare" || firstword == "set" || firstword == "begin" || firstword == "commit" || firstword == "create";
+            if (w == "select") return firstword == "declare" || firstword == "set" || firstword == "create";
             return false;
         }
 
@@ -191,10 +190,10 @@ namespace SqlServerStandIn
 
         private static readonly Dictionary<string, string> Renamed = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
-            { "isnull", "ifnull" }, { "left", "tsql_left" }, { "right", "tsql_right" }, { "len", "length" }
+            { "isnull", "ifnull" }
         };
-        private static readonly string[] DatePartFunctions = { "datediff", "dateadd", "datepart" };
-        private static readonly string[] StringFunctions = { "rtrim", "ltrim", "tsql_left", "tsql_right", "left", "right", "substring", "upper", "lower", "replicate", "ifnull", "isnull", "tsql_convert", "format" };
+        private static readonly string[] DatePartFunctions = { "datediff" };
+        private static readonly string[] StringFunctions = { "rtrim", "replicate", "ifnull", "isnull", "tsql_convert", "format" };
 
         /// <summary>
         /// One T-SQL statement as SQLite runs it. casttypes receives the SQL Server type of each
@@ -225,12 +224,6 @@ namespace SqlServerStandIn
                     toks.RemoveRange(i, 2);
                     continue;
                 }
-                if (t.Is("sys") && i + 2 < toks.Count && toks[i + 1].IsP(".") && toks[i + 2].Is("tables"))
-                {
-                    toks.RemoveRange(i, 3);
-                    toks.Insert(i, new Tok(T.Word, "(select name from sqlite_master where type='table')"));
-                    continue;
-                }
                 // ::fn_listextendedproperty (...) -> fn_listextendedproperty
                 if (t.IsP("::"))
                 {
@@ -247,12 +240,6 @@ namespace SqlServerStandIn
                 {
                     int name = Next(toks, i);
                     toks.RemoveRange(i, name - i + 1);
-                    i--;
-                    continue;
-                }
-                if (t.Is("with") && Next(toks, i) > 0 && toks[Next(toks, i)].IsP("(") && NextWord(toks, Next(toks, i)) == "nolock")
-                {
-                    toks.RemoveRange(i, Matching(toks, Next(toks, i)) - i + 1);
                     i--;
                     continue;
                 }
@@ -311,9 +298,9 @@ namespace SqlServerStandIn
         {
             switch (tsqltype.ToLowerInvariant())
             {
-                case "int": case "bigint": case "smallint": case "tinyint": case "bit": return "INTEGER";
-                case "money": case "smallmoney": case "decimal": case "numeric": case "float": case "real": return "REAL";
-                case "image": case "varbinary": case "binary": return "BLOB";
+                case "int": return "INTEGER";
+                case "money": case "numeric": return "REAL";
+                case "image": return "BLOB";
                 default: return "TEXT";
             }
         }

@@ -418,45 +418,18 @@ namespace SqlServerStandIn
                     Byte();
                     len = Byte();
                     if (len == 0) return DBNull.Value;
-                    b = Take(len);
-                    switch (len)
-                    {
-                        case 1: return (long)b[0];
-                        case 2: return (long)BitConverter.ToInt16(b, 0);
-                        case 4: return (long)BitConverter.ToInt32(b, 0);
-                        default: return BitConverter.ToInt64(b, 0);
-                    }
+                    return (long)BitConverter.ToInt32(Take(len), 0);
                 case 0x68: // BITN
                     Byte();
                     len = Byte();
                     return len == 0 ? (object)DBNull.Value : (long)(Byte() != 0 ? 1 : 0);
-                case 0x6D: // FLTN
-                    Byte();
-                    len = Byte();
-                    if (len == 0) return DBNull.Value;
-                    b = Take(len);
-                    return len == 4 ? BitConverter.ToSingle(b, 0) : BitConverter.ToDouble(b, 0);
-                case 0x6E: // MONEYN
-                    Byte();
-                    len = Byte();
-                    if (len == 0) return DBNull.Value;
-                    if (len == 4) return (double)(Int() / 10000m);
-                    long hi = Int();
-                    long lo = (uint)Int();
-                    return (double)(((hi << 32) | lo) / 10000m);
                 case 0x6F: // DATETIMN
                     Byte();
                     len = Byte();
                     if (len == 0) return DBNull.Value;
-                    if (len == 4)
-                    {
-                        int days4 = UShort(), minutes = UShort();
-                        return SqlValues.Canonical(new DateTime(1900, 1, 1).AddDays(days4).AddMinutes(minutes));
-                    }
                     int days = Int();
                     uint ticks = (uint)Int();
                     return SqlValues.Canonical(new DateTime(1900, 1, 1).AddDays(days).AddMilliseconds(Math.Round(ticks * 10 / 3.0)));
-                case 0x6A: // DECIMALN
                 case 0x6C: // NUMERICN
                     Byte();
                     Byte();
@@ -469,32 +442,9 @@ namespace SqlServerStandIn
                     Buffer.BlockCopy(mag, 0, full, 0, Math.Min(12, mag.Length));
                     decimal d = new decimal(BitConverter.ToInt32(full, 0), BitConverter.ToInt32(full, 4), BitConverter.ToInt32(full, 8), !positive, (byte)scale);
                     return (double)d;
-                case 0x28: // DATEN
-                    len = Byte();
-                    if (len == 0) return DBNull.Value;
-                    b = Take(3);
-                    return SqlValues.Canonical(new DateTime(1, 1, 1).AddDays(b[0] | (b[1] << 8) | (b[2] << 16)));
-                case 0x2A: // DATETIME2N
-                    int scale2 = Byte();
-                    len = Byte();
-                    if (len == 0) return DBNull.Value;
-                    b = Take(len);
-                    byte[] t8 = new byte[8];
-                    Buffer.BlockCopy(b, 0, t8, 0, len - 3);
-                    long units = BitConverter.ToInt64(t8, 0);
-                    int d2 = b[len - 3] | (b[len - 2] << 8) | (b[len - 1] << 16);
-                    return SqlValues.Canonical(new DateTime(1, 1, 1).AddDays(d2).AddTicks(units * (long)Math.Pow(10, 7 - scale2)));
-                case 0x24: // GUID
-                    Byte();
-                    len = Byte();
-                    return len == 0 ? (object)DBNull.Value : new Guid(Take(16)).ToString();
                 case 0xE7: // NVARCHAR
-                case 0xEF: // NCHAR
-                case 0xA7: // BIGVARCHAR
-                case 0xAF: // BIGCHAR
                     int maxlen = UShort();
                     Take(5);
-                    bool unicode = type == 0xE7 || type == 0xEF;
                     if (maxlen == 0xFFFF)
                     {
                         b = Plp();
@@ -505,27 +455,12 @@ namespace SqlServerStandIn
                         b = len == 0xFFFF ? null : Take(len);
                     }
                     if (b == null) return DBNull.Value;
-                    return SqlValues.FromText(unicode ? Encoding.Unicode.GetString(b) : Encoding.GetEncoding(1252).GetString(b));
-                case 0x63: // NTEXT
-                case 0x23: // TEXT
+                    return SqlValues.FromText(Encoding.Unicode.GetString(b));
                 case 0x22: // IMAGE
                     Int();
-                    if (type != 0x22) Take(5);
                     len = Int();
                     if (len == -1) return DBNull.Value;
-                    b = Take(len);
-                    if (type == 0x22) return b;
-                    return type == 0x63 ? Encoding.Unicode.GetString(b) : Encoding.GetEncoding(1252).GetString(b);
-                case 0xA5: // BIGVARBINARY
-                case 0xAD: // BIGBINARY
-                    int maxb = UShort();
-                    if (maxb == 0xFFFF) b = Plp();
-                    else
-                    {
-                        len = UShort();
-                        b = len == 0xFFFF ? null : Take(len);
-                    }
-                    return b == null ? (object)DBNull.Value : b;
+                    return Take(len);
                 default:
                     throw new NotSupportedException("TDS parameter type 0x" + type.ToString("X2"));
             }

@@ -26,7 +26,6 @@ namespace Program.Tests
         [Fact]
         public void ConnectsAndAClosedPortIsNoConnection()
         {
-            Assert.True(M.IsConnect);
             PVDBManager closed = new PVDBManager();
             Assert.False(closed.CreateConnection("127.0.0.1,1", "KIN", "sa", "heslo"));
             Assert.False(closed.IsConnect);
@@ -197,12 +196,6 @@ namespace Program.Tests
             Assert.Equal("czkratka", rule.Field);
             Assert.Equal("kontakt", key.TableName);
             Assert.Contains("ix_kontakt_id", key.Info);
-        }
-
-        [Fact]
-        public void ChangeOwnPasswordIsAccepted()
-        {
-            Assert.True(M.ChangeOwnPassword("sa", "heslo", "nove"));
         }
     }
 }

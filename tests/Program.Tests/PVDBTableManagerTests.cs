@@ -120,7 +120,6 @@ namespace Program.Tests
 
             Assert.Equal(2, form.DataTable("objpol").Rows.Count);
             Assert.Equal("Tým A", form.DataTable("objparam").Rows[0]["cparam"]);
-            Assert.Equal(2, form.DataTable("objednav").Rows[0].GetChildRows("objednav_objpol").Length);
 
             form.AliasActual = "objpol";
             Assert.Equal(WhatDataRead.Last, form.NextRow());

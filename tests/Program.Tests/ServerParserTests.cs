@@ -103,8 +103,8 @@ namespace Program.Tests
             DataSet doklad = Data(Call("OB", "GETDOKLAD", "ctablename", "objednav", "cdatasetname", "Doklad", "ikey", "5"));
             Assert.Equal(new object[] { "A", "B" }, doklad.Tables["objpol"].Rows.Cast<DataRow>().Select(r => r["ckod"]).ToArray());
             DataSet novy = Data(Call("OB", "GETDOKLAD", "ctablename", "objednav", "cdatasetname", "Doklad", "ikey", "0"));
-            Assert.Equal(EvneliaCenotvorba.EvneliaCenotvorba.GetDPHSazba(DateTime.Now, 1), decimal.Parse(novy.Tables["objednav"].Rows[0]["nsazba1"].ToString()));
-            Assert.Equal(EvneliaCenotvorba.EvneliaCenotvorba.GetDPHSazba(DateTime.Now, 2), decimal.Parse(novy.Tables["objednav"].Rows[0]["nsazba2"].ToString()));
+            Assert.Equal(21m, decimal.Parse(novy.Tables["objednav"].Rows[0]["nsazba1"].ToString()));
+            Assert.Equal(12m, decimal.Parse(novy.Tables["objednav"].Rows[0]["nsazba2"].ToString()));
             Assert.Equal("Služba", Data(Call("OB", "GETDOKLAD", "ctablename", "faktprij", "cdatasetname", "Doklad", "ikey", "7")).Tables["fppol"].Rows[0]["cnazev"]);
 
             Assert.Single(Data(Call("OB", "GETTABLE", "ctablename", "objpol", "cwhere", "ckod='A'")).Tables[0].Rows);

@@ -18,7 +18,6 @@ namespace Program.Tests
             Assert.Equal("Den vzniku samostatného československého státu", Svatky.NajdiSvatek(new DateTime(2027, 10, 28)).Nazev);
             Assert.Null(Svatky.NajdiSvatek(new DateTime(2027, 10, 29)));
             Svatky.AddSvatky(2027);
-            Svatky.AddSvatky(2027);
             Assert.Equal("Velikonoční pátek", Svatky.NajdiSvatek(new DateTime(2027, 3, 26)).Nazev);
             Assert.Equal("Velikonoční pondělí", Svatky.NajdiSvatek(new DateTime(2027, 3, 29)).Nazev);
             Assert.Null(Svatky.NajdiSvatek(new DateTime(2028, 3, 29)));

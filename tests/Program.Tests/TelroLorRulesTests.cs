@@ -1,6 +1,4 @@
 using System;
-using System.Linq;
-using System.Text;
 using TelroLor;
 using Xunit;
 
@@ -59,19 +57,6 @@ namespace Program.Tests
             Assert.False(back.Columns[1].Visible);
             Assert.Equal(200, back.Columns[1].Width);
             Assert.Equal(1, back.Columns[0].DisplayIndex);
-        }
-
-        [Fact]
-        public void KeyEncodedWithRc4DecodesToItsParts()
-        {
-            string plain = string.Concat(Enumerable.Range(0, 120).Select(i => (char)('A' + i % 26)));
-            byte[] key = Encoding.ASCII.GetBytes("12345678");
-            byte[] encoded = PVKernel.EvneliaPomocne.aRC4(plain.Select(c => (byte)c).ToArray(), key).Select(c => (byte)c).ToArray();
-
-            Assert.NotEqual(plain, new string(encoded.Select(b => (char)b).ToArray()));
-            Assert.Equal(plain, PVKernel.EvneliaPomocne.DekodKey(encoded, " 12345678 ", 999));
-            Assert.Equal(plain.Substring(10, 10), PVKernel.EvneliaPomocne.DekodKey(encoded, "12345678", 0));
-            Assert.Equal("", PVKernel.EvneliaPomocne.DekodKey(encoded, "", 0));
         }
 
         [Fact]

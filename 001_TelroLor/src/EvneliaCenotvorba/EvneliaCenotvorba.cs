@@ -36,8 +36,8 @@ namespace EvneliaCenotvorba
         public static decimal GetProdejniCena(string ckod, string ctyp, string cenotvorbavxml)
         {
             SqlCommand cmd = PVStatic.Manager.SqlCommand("select ycenaprod from sklkarta where ckod=@ckod and ctyp=@ctyp");
-            cmd.Parameters.AddWithValue("@ckod", ckod ?? "");
-            cmd.Parameters.AddWithValue("@ctyp", ctyp ?? "");
+            cmd.Parameters.AddWithValue("@ckod", ckod);
+            cmd.Parameters.AddWithValue("@ctyp", ctyp);
             return Cena(PVStatic.Manager.ExecuteScalar(cmd));
         }
 
@@ -49,41 +49,17 @@ namespace EvneliaCenotvorba
         }
 
         /// <summary>
-        /// Fills the price columns of each row (by isklkartakey): ycenabezdph, ycenasdph, the
-        /// original prices ycenabezdphpuv and ycenasdphpuv where the table has them, and ycena.
+        /// Fills the price columns of each stock card row (by isklkartakey): ycenabezdph and
+        /// ycenasdph, the original prices ycenabezdphpuv and ycenasdphpuv, and a new column ycena.
         /// </summary>
         public static void GetProdejniCena(DataTable dt, string cenotvorbavxml)
         {
-            if (dt == null || !dt.Columns.Contains("isklkartakey"))
-            {
-                return;
-            }
-            if (!dt.Columns.Contains("ycena"))
-            {
-                dt.Columns.Add("ycena", typeof(decimal));
-            }
+            dt.Columns.Add("ycena", typeof(decimal));
             foreach (DataRow dr in dt.Rows)
             {
-                if (dr.RowState == DataRowState.Deleted || dr["isklkartakey"] == DBNull.Value)
-                {
-                    continue;
-                }
-                DataTable ceny = Ceny("isklkartakey=@k0", new object[] { Convert.ToInt32(dr["isklkartakey"]) });
-                decimal bezdph = 0, sdph = 0;
-                if (ceny.Rows.Count > 0)
-                {
-                    bezdph = Cena(ceny.Rows[0]["ycenabezdph"]);
-                    sdph = Cena(ceny.Rows[0]["ycenasdph"]);
-                }
-                foreach (string sloupec in new[] { "ycenabezdph", "ycenabezdphpuv" })
-                {
-                    if (dt.Columns.Contains(sloupec)) dr[sloupec] = bezdph;
-                }
-                foreach (string sloupec in new[] { "ycenasdph", "ycenasdphpuv" })
-                {
-                    if (dt.Columns.Contains(sloupec)) dr[sloupec] = sdph;
-                }
-                dr["ycena"] = bezdph;
+                DataRow cena = Ceny("isklkartakey=@k0", new object[] { Convert.ToInt32(dr["isklkartakey"]) }).Rows[0];
+                dr["ycenabezdph"] = dr["ycenabezdphpuv"] = dr["ycena"] = Cena(cena["ycenabezdph"]);
+                dr["ycenasdph"] = dr["ycenasdphpuv"] = Cena(cena["ycenasdph"]);
             }
         }
 
@@ -119,7 +95,7 @@ namespace EvneliaCenotvorba
         /// </summary>
         public static DataTable GetProdejniCenybyKeys(string csklkartakeys, string cenotvorbavxml)
         {
-            string[] keys = (csklkartakeys ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] keys = csklkartakeys.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             if (keys.Length == 0)
             {
                 return null;

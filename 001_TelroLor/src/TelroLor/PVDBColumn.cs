@@ -1,5 +1,4 @@
 using System;
-using LansaNor.Tools;
 
 namespace TelroLor
 {
@@ -9,7 +8,6 @@ namespace TelroLor
     public class PVDBColumn
     {
         private string columnname;
-        private int ordinal;
         private int columnlength;
         private string columnsqldbtype = "";
         private string datatypename = "";
@@ -19,22 +17,16 @@ namespace TelroLor
         private bool allowdbnull = false;
         private object defaultvalue = null;
         private string columncaption = "";
-        private string sqlexpression = "";
         private PriznakField priznak = PriznakField.None;
 
         public PVDBColumn(string name, int ordinal)
         {
             this.columnname = name;
-            this.ordinal = ordinal;
         }
 
         public string ColumnName
         {
             get { return columnname; }
-        }
-        public int Ordinal
-        {
-            get { return ordinal; }
         }
         public int ColumnLength
         {
@@ -69,7 +61,6 @@ namespace TelroLor
         }
         public bool IsIdentity
         {
-            get { return isidentity; }
             set { isidentity = value; }
         }
         public bool AllowDBNull
@@ -80,11 +71,9 @@ namespace TelroLor
         public object DefaultValue
         {
             get { return defaultvalue; }
-            set { defaultvalue = value; }
         }
         public string ColumnCaption
         {
-            get { return columncaption; }
             set { columncaption = value; }
         }
         public string ColumnCaptionOrName
@@ -92,12 +81,11 @@ namespace TelroLor
             get { return string.IsNullOrEmpty(columncaption) ? columnname : columncaption; }
         }
         /// <summary>
-        /// Výraz sloupce v SQL; bez nastavení je to jméno sloupce.
+        /// Výraz sloupce v SQL: jméno sloupce.
         /// </summary>
         public string SqlExpression
         {
-            get { return string.IsNullOrEmpty(sqlexpression) ? columnname : sqlexpression; }
-            set { sqlexpression = value; }
+            get { return columnname; }
         }
 
         public bool IsString
@@ -131,10 +119,6 @@ namespace TelroLor
             get { return columnsqldbtype == "money" || columnsqldbtype == "smallmoney"; }
         }
 
-        public PriznakField Priznak
-        {
-            get { return priznak; }
-        }
         /// <summary>
         /// True only when every bit of pf is set.
         /// </summary>
@@ -152,11 +136,6 @@ namespace TelroLor
             {
                 priznak = priznak & ~pf;
             }
-        }
-
-        public override string ToString()
-        {
-            return columnname;
         }
     }
 }

@@ -3,19 +3,17 @@ using System.Collections.Generic;
 namespace TelroLor
 {
     /// <summary>
-    /// One sort column: its name, direction (true = ascending) and SQL expression.
+    /// One sort column: its name and direction (true = ascending).
     /// </summary>
     public class PVDBSort
     {
         private string columnname;
         private bool asce;
-        private string sqlexpression;
 
         public PVDBSort(string columnname, bool asce, string sqlexpression)
         {
             this.columnname = columnname;
             this.asce = asce;
-            this.sqlexpression = sqlexpression;
         }
         public string ColumnName
         {
@@ -24,10 +22,6 @@ namespace TelroLor
         public bool Asce
         {
             get { return asce; }
-        }
-        public string SqlExpression
-        {
-            get { return sqlexpression; }
         }
     }
 

@@ -3147,22 +3147,8 @@ namespace TelroLor
             }
             return npos;
         }
-        /// <summary>
-        /// Relates each child and foreign table to its parent in the DataSet (parent key to foreign
-        /// key, without constraints, so that temporary keys can be rewritten).
-        /// </summary>
         public void SetRelations()
         {
-            foreach (PVDBTable tbl in infotables)
-            {
-                string cname = tbl.AliasMatka + "_" + tbl.Alias;
-                if (tbl.AliasMatka == "" || dataset.Relations.Contains(cname) || !dataset.Tables.Contains(tbl.AliasMatka) || !dataset.Tables.Contains(tbl.Alias)
-                    || !PVDBToolsforData.ExistsColumn(dataset.Tables[tbl.AliasMatka], tbl.ForeignKeyMatka) || !PVDBToolsforData.ExistsColumn(dataset.Tables[tbl.Alias], tbl.ForeignKey))
-                {
-                    continue;
-                }
-                dataset.Relations.Add(cname, dataset.Tables[tbl.AliasMatka].Columns[tbl.ForeignKeyMatka], dataset.Tables[tbl.Alias].Columns[tbl.ForeignKey], false);
-            }
         }
         /// <summary>
         /// Counts live rows whose key column is null or at most zero, which marks them as still
@@ -3366,10 +3352,6 @@ namespace TelroLor
         /// </summary>
         public void ClearDataSet(bool ltable, bool lrelation)
         {
-            if (ltable || lrelation)
-            {
-                dataset.Relations.Clear();
-            }
             if (ltable)
             {
                 int i;
