@@ -1824,17 +1824,7 @@ namespace TelroLor
                             AliasActual = tbl.Alias;
                             keyfieldinFields = PVDBToolsforData.ExistsColumn(tbl.DataTable, tbl.KeyName);
                             
-                            if (tbl.DataTable.Rows.Count > 0)
-                            {
-                                int col = tbl.DataTable.Columns[tbl.KeyName].Ordinal;
-                                // A null key in the first row of the page would make this cast
-                                // throw.
-                                ikeyformaintable = (int)(tbl.DataTable.Rows[0][col]);
-                            }
-                            else
-                            {
-                                ikeyformaintable = 0;
-                            }
+                            SetKeyforPagingRow();
                         }
                         break;
                     case PVDBTableType.Main:
@@ -2777,11 +2767,6 @@ namespace TelroLor
 
 
         /// <summary>
-        /// Moves inside the loaded rows of the current table, skipping deleted rows, and raises
-        /// exit and enter events around the move. A result of -1 becomes None and no enter events
-        /// follow.
-        /// </summary>
-        /// <summary>
         /// The list's current row is the record a form opens: its key becomes IKeyforMainTable,
         /// 0 when the list has no current row.
         /// </summary>
@@ -2790,6 +2775,11 @@ namespace TelroLor
             PVDBTable tbl = GetInfoTable(AliasPagingTable);
             ikeyformaintable = (tbl.ActualDataRow == null ? 0 : (int)tbl.ActualDataRow[tbl.KeyName]);
         }
+        /// <summary>
+        /// Moves inside the loaded rows of the current table, skipping deleted rows, and raises
+        /// exit and enter events around the move. A result of -1 becomes None and no enter events
+        /// follow.
+        /// </summary>
         public WhatDataRead Move(WhatDataRead what, bool moveinchild)
         {
             if (what == WhatDataRead.None)
