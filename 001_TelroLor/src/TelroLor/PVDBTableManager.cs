@@ -54,6 +54,7 @@ namespace TelroLor
         private bool asce = true;
         private int actualPage = 0;
         private int maxPage = Int16.MaxValue;
+        private int countrowspage = 0; // rows under the list's filters, counted by GetPage for its page read
         private TypeofTablePaging typeoftablepaging = TypeofTablePaging.Always;
         private int rowsonresult = 20;
         private bool keyfieldinFields = false;
@@ -2563,9 +2564,9 @@ namespace TelroLor
             PVDBTable tbl = GetInfoTable(AliasPagingTable);
             actualPage = nstrana;
             string ck1;
-            int k = (GetCountRows (false,tbl));
+            countrowspage = (GetCountRows (false,tbl));
             AliasActual = tbl.Alias;
-            maxPage = (int)Math.Ceiling((double)k / (double)RowsOnPage);
+            maxPage = (int)Math.Ceiling((double)countrowspage / (double)RowsOnPage);
             if (actualPage > MaxPage)
             {
                 actualPage = MaxPage; /*ak v miste 100 ct zaznamu na pge 25 ct zaznamu je 4str- maxpage dá poslední a data se načítají posle posledního záznamu*/
@@ -3595,7 +3596,7 @@ namespace TelroLor
                         npage).ToString() + " " + ck_dr + " " + ck_col + " from " + tbl.TableName +
                         "  " + tbl.Joins.GetJoins() + " " +
                         this.filter.GetFilterWHERE() + " " + this.CreateOrderBySQL(tbl, lasce) + "  ";
-                    ck_result = "select top " + Math.Min(this.rowsonpage, GetCountRows(false, tbl) - RowsOnPage * (npage - 1)) + " * from (" + ck_result + ") as b "
+                    ck_result = "select top " + Math.Min(this.rowsonpage, countrowspage - RowsOnPage * (npage - 1)) + " * from (" + ck_result + ") as b "
                             + CreateOrderBySQL(tbl, !lasce);
                     if (lasce)
                     {
