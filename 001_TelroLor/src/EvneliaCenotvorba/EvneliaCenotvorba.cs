@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using TelroLor;
 
 namespace EvneliaCenotvorba
@@ -55,9 +56,11 @@ namespace EvneliaCenotvorba
         public static void GetProdejniCena(DataTable dt, string cenotvorbavxml)
         {
             dt.Columns.Add("ycena", typeof(decimal));
+            // One query for the prices of all the rows' cards.
+            DataTable ceny = GetProdejniCenybyKeys(string.Join(",", dt.Rows.Cast<DataRow>().Select(dr => dr["isklkartakey"])), cenotvorbavxml);
             foreach (DataRow dr in dt.Rows)
             {
-                DataRow cena = Ceny("isklkartakey=@k0", new object[] { Convert.ToInt32(dr["isklkartakey"]) }).Rows[0];
+                DataRow cena = ceny.Select("isklkartakey=" + dr["isklkartakey"])[0];
                 dr["ycenabezdph"] = dr["ycenabezdphpuv"] = dr["ycena"] = Cena(cena["ycenabezdph"]);
                 dr["ycenasdph"] = dr["ycenasdphpuv"] = Cena(cena["ycenasdph"]);
             }
