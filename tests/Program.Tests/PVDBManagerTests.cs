@@ -133,6 +133,12 @@ namespace Program.Tests
             dt.Rows[1].Delete();
             Assert.True(M.UpdateRows("kontakt", dt, ""));
             Assert.Equal(1, Count(""));
+
+            DataRow refused = dt.NewRow();
+            refused["ikontaktkey"] = 1;
+            dt.Rows.Add(refused);
+            Assert.False(M.UpdateRows("kontakt", dt, ""));
+            Assert.Equal(DataRowState.Added, refused.RowState);
         }
 
         [Fact]

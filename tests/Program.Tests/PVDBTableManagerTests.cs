@@ -185,8 +185,10 @@ namespace Program.Tests
             form.DataTable("objednav").Rows[0]["cobjed"] = "O2x";
             form.AliasActual = "objpol";
             Assert.True(form.DeleteRow());
+            form.DataTable("objpol").Rows[1]["nmnozstvi"] = 5m;
             form.AliasActual = "objednav";
             Assert.True(form.UpdateTable());
+            Assert.Equal(DataRowState.Unchanged, form.DataTable("objpol").Rows[0].RowState);
             Assert.Equal(new object[] { "O2x" }, Column("select cobjed from objednav where iobjednavkey=2"));
             Assert.Equal(new object[] { "K2" }, Column("select ckod from objpol where iobjednavkey=2"));
             Assert.Equal(new object[] { "E" }, Column("select ctyparchiv from a_objednav where iobjednavkey=2"));

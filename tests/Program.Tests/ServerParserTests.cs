@@ -76,6 +76,8 @@ namespace Program.Tests
             Sql("insert into koncodbe (ikoncodbekey,czkratka,codberkid,cnazev) values (1,'F1','O1','Pobočka')");
             Sql("insert into kontakt (ikontaktkey,czkratka,ckontaktid,cprijmeni) values (1,'F1','K1','Nová')");
 
+            Assert.Equal(0, Data(Call("CI", "GETOSOBA", "cprihljmeno", "eva", "cheslo", EvneliaServerCI.PasswordAnonymous)).Tables["kontakt"].Rows.Count);
+            Assert.Equal("novak", ticket.Login);
             DataSet osoba = Data(Call("CI", "GETOSOBA", "cprihljmeno", "eva", "cheslo", "tajne"));
             Assert.Equal("?????", osoba.Tables["wwwkontakt"].Rows[0]["cprihlheslo"]);
             Assert.Equal("Nová", osoba.Tables["kontakt"].Rows[0]["cprijmeni"]);

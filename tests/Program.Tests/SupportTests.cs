@@ -67,6 +67,14 @@ namespace Program.Tests
             DataTable back = dt.Clone();
             PVSupportWCF.ZpracujXml(back, "Radek", "<Radek><cnazev>Jablka &amp; hrušky</cnazev><ycena>1234.5</ycena><lplatce>true</lplatce><ddatum>2.1.2026</ddatum></Radek>");
             Assert.Equal(new object[] { "Jablka & hrušky", 1234.5m, true, new DateTime(2026, 1, 2) }, back.Rows[0].ItemArray);
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            PVSupportWCF.ZpracujXmlNodes(back, "Radky", "<Radky><Radek><ycena>12.5</ycena></Radek></Radky>");
+            Assert.Equal(12.5m, back.Rows[1]["ycena"]);
+
+            Assert.Equal(PVSupportWCF.ERROR_EMPTYANSWER, PVSupportWCF.GenerateDataTableRowToXml(back.Clone(), "Radek"));
+            Assert.Equal(PVSupportWCF.ERROR_EMPTYANSWER, PVSupportWCF.GenerateDataTableRowsToXml(back.Clone(), "", "Radek"));
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(PVSupportWCF.GenerateDataTableRowToXml(back, "Radek"), "<Radek>").Count);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(PVSupportWCF.GenerateDataTableRowsToXml(back, "", "Radek"), "<Radek>").Count);
         }
 
         [Fact]
@@ -86,7 +94,9 @@ namespace Program.Tests
             Assert.Null(parameter.GetParameterString("neznamy", "ZK"));
 
             Sql("update parameter set cvalue='<ZK><cmaskaob>AANNN</cmaskaob></ZK>' where iparameterkey=1");
+            Sql("update parameter set cvalue='<ZK><npocet>13</npocet></ZK>' where iparameterkey=2");
             Assert.Equal("RRNNN", parameter.GetParameterString("cMaskaOb", "ZK"));
+            Assert.Equal(12, parameter.GetParameterInt("nPocet", "ZK"));
             Assert.Equal("AANNN", new PVDBApplicationParameterService().GetParameterString("cMaskaOb", "ZK"));
             Sql("delete from parameter where iparameterkey=1");
             Assert.Equal("NNNN", new PVDBApplicationParameterService().GetParameterString("cMaskaOb", "ZK"));

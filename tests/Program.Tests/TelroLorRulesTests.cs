@@ -1,5 +1,7 @@
 using System;
+using System.Data;
 using TelroLor;
+using TelroLor.Utility;
 using Xunit;
 
 namespace Program.Tests
@@ -57,6 +59,25 @@ namespace Program.Tests
             Assert.False(back.Columns[1].Visible);
             Assert.Equal(200, back.Columns[1].Width);
             Assert.Equal(1, back.Columns[0].DisplayIndex);
+        }
+
+        [Fact]
+        public void DataToolsTakeEveryColumnTypeAndRowState()
+        {
+            DataTable dt = new DataTable("vaha");
+            dt.Columns.Add("nvaha", typeof(double));
+            dt.Columns.Add("datarowstate", typeof(string));
+            dt.Rows.Add(1.5, "");
+            dt.Rows.Add(2.5, "");
+            dt.AcceptChanges();
+            dt.Rows[0].Delete();
+            dt.Rows[1]["nvaha"] = 3.5;
+
+            PVDBToolsforData.FillDataRowState(dt);
+            Assert.Equal("Modified", dt.Rows[1]["datarowstate"]);
+            Assert.True(PVDBToolsforData.DataColumnIsNumeric(dt.Columns["nvaha"]));
+            Assert.Null(PVDBToolsforData.GetAlias("ckod"));
+            Assert.Equal("sklkarta", PVDBToolsforData.GetAlias("sklkarta.ckod"));
         }
 
         [Fact]

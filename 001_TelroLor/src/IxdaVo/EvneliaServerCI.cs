@@ -31,7 +31,7 @@ namespace IxdaVo{
             string ckontaktid = null;
             object ob = null;
 
-            if (cprihljmeno == EvneliaServerCI.PrihljmenoAnonymous || cheslo == EvneliaServerCI.PasswordAnonymous)
+            if (cprihljmeno == EvneliaServerCI.PrihljmenoAnonymous && cheslo == EvneliaServerCI.PasswordAnonymous)
             {
                 ticket.ChangeLogin(cprihljmeno, cheslo);
                 dtAdresa = PVStatic.Manager.GetTableRowByID("adresa", "adresa", -1, "*");

@@ -39,8 +39,9 @@ namespace IxdaVo
          /// </summary>
          public static string GetDataTableDarky(string cwheresklkarta)
          {
-
-             DataTable dt = PVStatic.Manager.GetTablebySQLCommand("darky", @" 
+             // seznam kódů 'A1','B2' jde do dotazu jako parametry @ckod0, @ckod1, ...
+             string[] ckody = cwheresklkarta.Split(',');
+             System.Data.SqlClient.SqlCommand cmd = PVStatic.Manager.SqlCommand(@" 
                 select sklmain.ckod as ckodmain,sklmain.ctyp as ctypmain,
                 s.ckod,s.ctyp,s.cnazev,s.cmjednid,sklmatka.nmnozstvi,
                 cast(1 as money) as ycenabezdph, 
@@ -52,9 +53,16 @@ namespace IxdaVo
                 from sklmatka
 		            inner join sklkarta as sklmain on sklmain.isklkartakey=sklmatka.isklkartakey
 		            inner join sklkarta as s on sklmatka.ckoddite = s.ckod and sklmatka.ctyp = s.ctyp
-		            where sklmain.ckod in (" + cwheresklkarta + @") and sklmain.ctyp='S'
+		            where sklmain.ckod in (" + string.Join(",", ckody.Select((c, i) => "@ckod" + i)) + @") and sklmain.ctyp='S'
                       and sklmain.ldarky=1
                     ");
+             for (int i = 0; i < ckody.Length; i++)
+             {
+                 string ckod = ckody[i].Trim();
+                 if (ckod.Length > 1 && ckod[0] == '\'' && ckod[ckod.Length - 1] == '\'') ckod = ckod.Substring(1, ckod.Length - 2).Replace("''", "'");
+                 cmd.Parameters.AddWithValue("@ckod" + i, ckod);
+             }
+             DataTable dt = PVStatic.Manager.GetTablebySQLCommand("darky", cmd);
              StringWriter sw = new StringWriter();
              dt.WriteXml(sw, XmlWriteMode.WriteSchema);
              return sw.ToString();

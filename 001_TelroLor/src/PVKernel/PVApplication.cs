@@ -530,7 +530,8 @@ select pristup.nPravo,
                     o = FindParameter(subset, cparameter);
                     if (o == null)
                     {
-                        if (subset != null)
+                        subset = null;
+                        if (subset == null)
                         {
                             object o1 = parameterSubset.FirstOrDefault(x => x.Modul == cmodul && x.IUcobdKey == null && x.IuzivatelID == null);
                             subset = o1 as PVDBApplicationParameterSubset;

@@ -18,7 +18,10 @@ namespace SelvaZa
         public static string GenerateDataTableRowsToXml(DataTable dataTable, string maintag, string rowtag)
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            XmlWriter xw = XmlWriter.Create(sb, XmlWriterSettings());
+            XmlWriterSettings xws = XmlWriterSettings();
+            // bez hlavního tagu jsou žádný nebo více řádků fragment, ne dokument
+            if (string.IsNullOrEmpty(maintag) && dataTable.Rows.Count != 1) xws.ConformanceLevel = ConformanceLevel.Fragment;
+            XmlWriter xw = XmlWriter.Create(sb, xws);
 
             if (!string.IsNullOrEmpty(maintag))
             {
@@ -34,7 +37,7 @@ namespace SelvaZa
                 xw.WriteEndElement();
             }
 
-            xw.WriteEndDocument();
+            if (xws.ConformanceLevel == ConformanceLevel.Document) xw.WriteEndDocument();
             xw.Flush();
             if (sb.Length == 0) return PVSupportWCF.ERROR_EMPTYANSWER;
             return sb.ToString();
@@ -42,7 +45,10 @@ namespace SelvaZa
         public static string GenerateDataTableRowToXml(DataTable dataTable, string tag)
         {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            XmlWriter xw = XmlWriter.Create(sb, XmlWriterSettings());
+            XmlWriterSettings xws = XmlWriterSettings();
+            // žádný nebo více řádků je fragment, ne dokument
+            if (dataTable.Rows.Count != 1) xws.ConformanceLevel = ConformanceLevel.Fragment;
+            XmlWriter xw = XmlWriter.Create(sb, xws);
 
             
             for (int i = 0; i < dataTable.Rows.Count; i++)
@@ -50,7 +56,7 @@ namespace SelvaZa
                 GenerateDataTableOneRowToXml(xw, dataTable, tag, i);
             }
 
-            xw.WriteEndDocument();
+            if (xws.ConformanceLevel == ConformanceLevel.Document) xw.WriteEndDocument();
             xw.Flush();
             if (sb.Length == 0) return PVSupportWCF.ERROR_EMPTYANSWER;
             return sb.ToString();
@@ -359,7 +365,7 @@ namespace SelvaZa
                                     newrow[dc] = int.Parse(cval);
                                     break;
                                 case "decimal":
-                                    newrow[dc] = decimal.Parse(cval.Replace('.', ','));
+                                    newrow[dc] = PVSupportWCF.Decimal_Parse(cval);
                                     break;
                             }
                         }

@@ -1695,7 +1695,7 @@ namespace TelroLor
                         }
                         FillParameters(sda.InsertCommand, table, row);
 
-                        error = ExecuteNonQuery(sda.InsertCommand) == 0;
+                        error = ExecuteNonQuery(sda.InsertCommand) <= 0;
                         break;
                     case DataRowState.Deleted:
                         if (sda.DeleteCommand == null)
@@ -1704,7 +1704,7 @@ namespace TelroLor
                         }
                         sda.DeleteCommand.Parameters["@" + ckeyname].Value = row[ckeyname, DataRowVersion.Original];
 
-                        error = ExecuteNonQuery(sda.DeleteCommand) == 0;
+                        error = ExecuteNonQuery(sda.DeleteCommand) <= 0;
                         break;
                     case DataRowState.Modified:
                         if (sda.UpdateCommand == null)
@@ -1713,7 +1713,7 @@ namespace TelroLor
                         }
                         FillParameters(sda.UpdateCommand, table, row);
 
-                        error = ExecuteNonQuery(sda.UpdateCommand) == 0;
+                        error = ExecuteNonQuery(sda.UpdateCommand) <= 0;
                         break;
                     default:
                         break;

@@ -374,12 +374,12 @@ namespace TelroLor
             bool error = false;
             int keyidx;
             keyidx = dt.Columns[this.KeyName].Ordinal;
-            for (i = 0; i < dt.Rows.Count; i++)
+            // From the last row back: accepting a deleted row removes it from Rows, and no row
+            // that is still to come slides into its place.
+            for (i = dt.Rows.Count - 1; i >= 0; i--)
             {
                 row = dt.Rows[i];
                 state = row.RowState;
-                // Because accepting a deleted row removes it from Rows, the loop index then skips
-                // the row that slides into its place.
                 if ((state == DataRowState.Unchanged) || (state == DataRowState.Detached))
                 {
                     continue;

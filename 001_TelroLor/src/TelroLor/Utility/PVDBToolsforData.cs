@@ -376,6 +376,10 @@ namespace TelroLor.Utility
             {
                 return null;
             }
+            else if (controlsource.IndexOf('.') < 0)
+            {
+                return null;
+            }
             else return controlsource.Substring(0, controlsource.IndexOf('.')).ToLower();
         }
 
@@ -473,8 +477,10 @@ namespace TelroLor.Utility
                     return "char(" + louty.ToString() + ")";
                 case "System.Boolean":
                     return "bit";
-                case "System.Float":
+                case "System.Single":
                     return "real";
+                case "System.Double":
+                    return "float";
                 case "System.DateTime":
                     if (fc == 'D')
                     {
@@ -542,7 +548,8 @@ namespace TelroLor.Utility
                     return "Replicate(' '," + louty.ToString() + ")";
                 case "System.Boolean":
                     return "1";
-                case "System.Float":
+                case "System.Single":
+                case "System.Double":
                     return "0000000000.000";
                 case "System.DateTime":
                     return Normalize(DateTime.Today);
@@ -595,7 +602,8 @@ namespace TelroLor.Utility
                     return dc.MaxLength;
                 case "System.Boolean":
                     return 4;
-                case "System.Float":
+                case "System.Single":
+                case "System.Double":
                     return 14;
                 case "System.DateTime":
                     if (fc == 'T')
@@ -632,7 +640,8 @@ namespace TelroLor.Utility
             switch (lstring)
             {
                 case "System.Int32":
-                case "System.Float":
+                case "System.Single":
+                case "System.Double":
                 case "System.Decimal":
                 case "System.Int16":
                 case "System.Byte":
@@ -738,7 +747,9 @@ namespace TelroLor.Utility
 
             for (int i = 0; i < datatable.Rows.Count; i++)
             {
-                datatable.Rows[i][lindex] = datatable.Rows[i].RowState.ToString();
+                // a deleted row has no current values to write into
+                if (datatable.Rows[i].RowState != DataRowState.Deleted)
+                    datatable.Rows[i][lindex] = datatable.Rows[i].RowState.ToString();
             }
         }
 
