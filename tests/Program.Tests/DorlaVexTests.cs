@@ -70,6 +70,10 @@ namespace Program.Tests
 
             using (var doc = PdfReader.Open(merged, PdfDocumentOpenMode.Import))
                 Assert.Equal(3, doc.PageCount);
+
+            string none = Path.Combine(dir, "none.pdf");
+            Assert.False(new EvneliaClassBarCodePDF().MergePDFs(none, new[] { Path.Combine(dir, "missing.pdf") }));
+            Assert.False(File.Exists(none));
         }
     }
 

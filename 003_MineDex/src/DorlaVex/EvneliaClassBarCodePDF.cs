@@ -20,8 +20,9 @@ namespace DorlaVex
         public string OwnerPassword { get { return ownerPassword; } set { ownerPassword = value; } }
 
         /// <summary>
-        /// Returns false only when an existing target cannot be deleted. Each array item may hold
-        /// several paths separated by newlines or ';'. Missing files are skipped.
+        /// Returns false when an existing target cannot be deleted or no page was found, and then
+        /// writes no file. Each array item may hold several paths separated by newlines or ';'.
+        /// Missing files are skipped.
         /// </summary>
         public bool MergePDFs(string pdffilename, string[] filenames)
         {
@@ -41,8 +42,8 @@ namespace DorlaVex
             {
                 return false;
             }
-            // Passing the path here makes Close write the merged file.
-            PdfDocument outputDocument = new PdfDocument(pdffilename);
+            // The merged file is written by Save at the end, once there are pages to write.
+            PdfDocument outputDocument = new PdfDocument();
             {
                 foreach (string filesco in filenames)
                 {
@@ -90,8 +91,12 @@ namespace DorlaVex
 
 
 
-                // Writes the file to pdffilename.
-                outputDocument.Close();
+                // Writes the file to pdffilename; a document without pages cannot be saved.
+                if (outputDocument.PageCount == 0)
+                {
+                    return false;
+                }
+                outputDocument.Save(pdffilename);
             }
             return true;
         }

@@ -125,8 +125,8 @@ namespace MineDex
 
     
         /// <summary>
-        /// Only the bar's maximum is updated here. The time estimate reads this property, not the
-        /// bar.
+        /// Only the bar's maximum is updated here. The time estimate reads the bar's maximum, which
+        /// the constructors with max set too.
         /// </summary>
         public static DependencyProperty ProgressMaxValueProperty =
             DependencyProperty.Register("ProgressMaxValue", typeof(int), typeof(ELTAVELProgressBarDialog), 
@@ -218,7 +218,7 @@ namespace MineDex
 
             this.ProgressBar.Value =0;
             this.ProgressBar.Maximum = max;
-            this.TextStatus.Visibility = Visibility.Collapsed;
+            this.IsVsibleTextStatus = false;
             
             startTime = DateTime.Now;
             RecalcHeight();
@@ -233,7 +233,7 @@ namespace MineDex
 
             this.ProgressBar.Value = 0;
             this.ProgressBar.Maximum = max;
-            this.TextStatus.Visibility = Visibility.Collapsed;
+            this.IsVsibleTextStatus = false;
 
             startTime = DateTime.Now;
             RecalcHeight();
@@ -244,7 +244,7 @@ namespace MineDex
             this.Title = cTitle;
             this.ProgressBar.Value =0;
             this.ProgressBar.Maximum = max;
-            this.TextStatus.Visibility = lshowmessage?Visibility.Visible:Visibility.Collapsed;
+            this.IsVsibleTextStatus = lshowmessage;
 
             startTime = DateTime.Now;
             RecalcHeight();
@@ -256,14 +256,14 @@ namespace MineDex
 
             this.ProgressBar.Value = 0;
             this.ProgressBar.Maximum = max;
-            this.TextStatus.Visibility = lshowmessage ? Visibility.Visible : Visibility.Collapsed;
+            this.IsVsibleTextStatus = lshowmessage;
 
             startTime = DateTime.Now;
             RecalcHeight();
         }
         /// <summary>
-        /// startTime stays default (year 1) until Start runs. The year check in RefreshTimeEnd
-        /// stops estimates until then.
+        /// startTime stays default (year 1) until Start runs. The year checks in RefreshTimeEnd
+        /// and RefreshTimeActual show no times until then.
         /// </summary>
         public ELTAVELProgressBarDialog()
         {
@@ -397,7 +397,7 @@ namespace MineDex
                                                 {
                                                     // Estimate = elapsed × max / value. Example: 30 s at
                                                     // 25 of 100 gives 120 s.
-                                                    double koef = ProgressMaxValue / ProgressBar.Value;
+                                                    double koef = ProgressBar.Maximum / ProgressBar.Value;
 
                                                     double real_time = ts.TotalSeconds*koef;
 
@@ -415,7 +415,7 @@ namespace MineDex
              this.Dispatcher.BeginInvoke(DispatcherPriority.Background,
                                         new SendOrPostCallback(delegate(object state)
                                                  {
-                  
+                if (startTime.Year < 2000) return; // not started yet, as in RefreshTimeEnd
                 // Rounded to whole seconds; e.g. 12.6 s is shown as 00:00:13.
                 TimeSpan tsntime = (actualTime - startTime);
                 TimeSpan tsntime2 =  TimeSpan.FromSeconds(

@@ -30,11 +30,14 @@ namespace MineDex
         void Client_DownloadFileCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
             progress.ProgressValue = 100;
-            progress.UpdateStatus("Stažen soubor ");
+            progress.UpdateStatus(e.Error == null ? "Stažen soubor " : "Soubor se nepodařilo stáhnout");
             progress.Close();
-            // Shutdown runs on completion whether the download succeeded, failed or was cancelled,
-            // and e.Error is not checked.
-            Application.Current.Shutdown();
+            // Shutdown runs on completion; a failed download is told and ends with exit code 1.
+            if (e.Error != null)
+            {
+                MessageBox.Show("Soubor se nepodařilo stáhnout: " + e.Error.Message);
+            }
+            Application.Current.Shutdown(e.Error == null ? 0 : 1);
         }
 
         void Client_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)

@@ -81,9 +81,9 @@ namespace MineDex
             }
 
             TextResult.Text = "Probíhá konverze";
-            // int.Parse throws on an empty or non-numeric row count, and nothing here catches it,
-            // so a job file without RowsPerPage fails at this point.
-            xLSX.RadkuNaList = int.Parse(TextRadcich.Text);
+            // An empty or non-numeric row count (a job file without RowsPerPage) keeps the default.
+            int nradku;
+            if (int.TryParse(TextRadcich.Text, out nradku)) xLSX.RadkuNaList = nradku;
             xLSX.OpakujZahlavi = CheckXLSXZahlaviRepeat.IsChecked.Value;
             xLSX.Zahlavi = CheckXLSXZahlavi.IsChecked.Value;
             xLSX.ExporttoXLSX(dataFilename, xmlSetString, outputFilename);
