@@ -52,11 +52,13 @@ namespace SymeRex
                         {
                             klicRegistru = "CalendarDravira";
                         }
+                        key?.Close();
                         break;
                     case "MZDYNAROZENINY":
                         CoSpustit = CoSpustitEnum.MzdyNarozeniny;
                         key = Registry.CurrentUser.OpenSubKey(@"Software\Rennedor Software\EvneliaSql\Narozeniny"); // Open Registry Key
                         klicRegistru = key == null ? "Calendar" : "Narozeniny";
+                        key?.Close();
                         break;
                     case "VYRPLAN":
                         CoSpustit = CoSpustitEnum.Vyroba;
@@ -103,6 +105,7 @@ namespace SymeRex
                 {
                     filename= key.GetValue("FileName").ToString(); // Get Key Value
                 }
+                key.Close();
 
                 ASCIIEncoding _pwdSeed = new ASCIIEncoding();
                 byte[] _pwdData = _pwdSeed.GetBytes(Pass);

@@ -62,6 +62,7 @@ namespace Program.Tests
                     "insert into cis_udalosti (icis_udalostikey,iuzivatelid,ccis_osobaid,cnazevudid,tkdy,tdokdy,czkratka,ckontaktid,ccis_udalostitypid,lukol,lsplneno) values (1,7,'OS7','Schůzka','10.3.2026 9:00','10.3.2026 10:00','F1','K1','SCH',0,0)",
                     "insert into cis_udalosti (icis_udalostikey,iuzivatelid,ccis_osobaid,cnazevudid,tkdy,tdokdy,lukol,lsplneno) values (2,7,'OS7','Jindy','10.5.2026 9:00','10.5.2026 10:00',0,0)",
                     "insert into cis_udalosti (icis_udalostikey,iuzivatelid,ccis_osobaid,cnazevudid,tkdy,tdokdy,lukol,lsplneno) values (3,8,'OS8','Cizí','11.3.2026 9:00','11.3.2026 10:00',0,0)",
+                    "insert into cis_udalosti (icis_udalostikey,iuzivatelid,ccis_osobaid,cnazevudid,tkdy,lukol,lsplneno) values (5,7,'OS7','Bez konce','12.5.2026 9:00',0,0)",
                     "insert into cis_udalosti (icis_udalostikey,iuzivatelid,cnazevudid,dtermin,lukol,lsplneno,iuzividdo) values (4,9,'Úkol','20.3.2026',1,0,7)" })
                     Assert.Equal(1, db.Manager.ExecuteNonQuery(sql));
 

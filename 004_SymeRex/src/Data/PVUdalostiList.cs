@@ -137,7 +137,7 @@ SELECT * FROM (
     WHERE iuzivatelid = {0} {1}
       AND (
             (tkdy >= {2} AND tkdy < {3})
-         or (tdokdy is null or tdokdy >= {4} AND tdokdy < {5})
+         or ((tdokdy is null or tdokdy >= {4}) AND tdokdy < {5})
           )
 
     UNION 
@@ -173,7 +173,7 @@ SELECT
     WHERE cis_udalosti.ccis_osobaid = '{6}' {7}
       AND (
             (tkdy >= {8} AND tkdy < {9})
-         or (tdokdy is null or tdokdy >= {10} AND tdokdy < {11})
+         or ((tdokdy is null or tdokdy >= {10}) AND tdokdy < {11})
           )
 
     UNION 

@@ -75,11 +75,11 @@ select  day(datnar) as den,month(datnar) as mesic,year(datnar) as rok,rtrim(rtri
                     appointment = new PVAppointment();
                     appointment.Subject = dataRow["csubject"].ToString().Trim()+Environment.NewLine;
                     appointment.Body = "Datum narození: "+dnarozeniny.Date.ToShortDateString();
-                    // The event is placed in the year of from when the birth month equals from's
-                    // month, otherwise in the year of to. The age is counted against that same
-                    // year. For example, born 1975 and shown in 2025 gives "narozeniny 50", which
+                    // The event is placed in the year of from when the birth month is from's month or
+                    // later, otherwise (a range over the new year) in the year of to. The age is
+                    // counted against that same year. For example, born 1975 and shown in 2025 gives "narozeniny 50", which
                     // is a multiple of 10 and is highlighted LightBlue.
-                    if (mesic == from.Month)
+                    if (mesic >= from.Month)
                     {
                         // A 29 February birthday falls on 28 February in a common year.
                         DateTime pVDateTime = new DateTime(from.Year, mesic, Math.Min(den, DateTime.DaysInMonth(from.Year, mesic)));

@@ -80,13 +80,13 @@ typeof(RoutedPropertyChangedEventHandler<DateTime>), typeof(DayBoxControl));
 
 		void Dpac_OnShowAppointment(object sender, RoutedEventAppointmentArgs e)
 		{
-			RoutedEventAppointmentArgs pArgs = new RoutedEventAppointmentArgs { RoutedEvent = OnShowAppointmentEvent, Appointment = e.Appointment };
+			RoutedEventAppointmentArgs pArgs = new RoutedEventAppointmentArgs { RoutedEvent = OnShowAppointmentEvent, Appointment = e.Appointment, DateTime = e.DateTime };
 			this.RaiseEvent(pArgs);
 		}
 
 		void dpac_OnClickAppointment(object sender, RoutedEventAppointmentArgs e)
 		{
-			RoutedEventAppointmentArgs pArgs = new RoutedEventAppointmentArgs { RoutedEvent = OnClickAppointmentEvent, Appointment = e.Appointment };
+			RoutedEventAppointmentArgs pArgs = new RoutedEventAppointmentArgs { RoutedEvent = OnClickAppointmentEvent, Appointment = e.Appointment, DateTime = e.DateTime };
 			this.RaiseEvent(pArgs);
 		}
 

@@ -38,13 +38,14 @@ namespace SymeRex.Kalendar
 
     /// <summary>
     /// Setting the date moves only CalRok directly; the month, week and day views follow through
-    /// the ActualDateChanged handlers, then each is re-rendered.
+    /// the ActualDateChanged handlers, then each is re-rendered. Reading it gives the date the
+    /// views show, which CalRok keeps in step with them.
     /// </summary>
     public DateTime ActualDate
     {
       get
       {
-        return this.actualDate;
+        return this.CalRok.ActualDate;
       }
       set
       {

@@ -83,10 +83,10 @@ namespace SymeRex.Kalendar
                 // Both bounds are set by the last RenderMonthView* call; the Year view never sets
                 // them, so it queries whatever range the previous view left.
                 startforRender = startforRender.Date;
-                // The end is pulled back to two minutes before the next midnight, so the query
-                // covers every day shown but not the start of the following one. Example: a week
-                // ending on the 14th queries up to 23:58 on the 14th.
-                endforRender = endforRender.Date.AddDays(1).AddMinutes(-2);
+                // The end is the next midnight, so the query covers the whole last day shown.
+                // Example: a week ending on the 14th queries up to 0:00 on the 15th; what a source
+                // gives of the 15th fits no day box and is not shown.
+                endforRender = endforRender.Date.AddDays(1);
 
 
                 List<PVAppointment> appointmentsForRender = appointments.GetAppointments(startforRender, endforRender);

@@ -212,7 +212,7 @@ namespace SymeRex.Schuzky
                 };
                 Grid.SetRow(dayHeader, row);
                 Grid.SetColumn(dayHeader, 0);
-                Grid.SetColumnSpan(dayHeader, numUsers);
+                Grid.SetColumnSpan(dayHeader, Math.Max(1, numUsers)); // a span of 0 is refused
                 grid.Children.Add(dayHeader);
 
 
@@ -287,11 +287,10 @@ namespace SymeRex.Schuzky
                 con = 0;
                 foreach (PVUserWithAppointments user in Users)
                 {
-                    // This also reads every person's visits, so the result is the same for each
-                    // user.
+                    // Own scale: the range of this person's visits of the day only.
                     if (!SameTimeScaleforAllDays) // Everybody has its own time scale
                     {
-                        List<PVAppointment> appjedenden = GetAllAppointmentsInPeriod(day, day.AddDays(1));
+                        List<PVAppointment> appjedenden = user.GetAppointmentsForPeriod(day, day.AddDays(1));
                         RecalcStartandEnd(appjedenden, day, day.AddDays(1));   
                     }
 

@@ -16,7 +16,9 @@ namespace SymeRex.Schuzky.Converters
             Debug.Assert(value is Enum, "value should be an Enum");
             Debug.Assert(targetType.IsAssignableFrom(typeof(string)), "targetType should assignable from a String");
 
-            var field = value.GetType().GetField(value.ToString());
+            var field = value?.GetType().GetField(value.ToString());
+            // null, a combined flags value or an undefined number has no field of its own
+            if (field == null) return "";
             var attributes = field.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
             // Unlike PVToolsEnum, a member without a Description shows as an empty string, not its
