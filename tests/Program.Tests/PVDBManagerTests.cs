@@ -60,6 +60,11 @@ namespace Program.Tests
             M.ExecuteNonQuery("delete from kontakt");
             M.RollbackTransaction();
             Assert.Equal(1, Count(""));
+
+            SqlTransaction level = M.BeginTransaction(IsolationLevel.ReadCommitted);
+            M.ExecuteNonQuery("delete from kontakt");
+            M.RollbackTransaction(level);
+            Assert.Equal(1, Count(""));
         }
 
         [Fact]

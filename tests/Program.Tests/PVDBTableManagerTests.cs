@@ -56,7 +56,8 @@ namespace Program.Tests
             list.OnEditRow += (s, e) => opened.Add(e.TypeofEDN + " " + e.IKey);
             list.EditRow();
             list.PreviewRow();
-            Assert.Equal(new[] { "Edit 88", "Preview 88" }, opened);
+            list.AddNewRow();
+            Assert.Equal(new[] { "Edit 88", "Preview 88", "New 0" }, opened);
             list.LastPage();
             Assert.Equal(new[] { "P42", "P44" }, Names(list));
             Assert.Equal(5, list.ActualPage);
@@ -141,6 +142,8 @@ namespace Program.Tests
             Sql("update objednav set cobjed='O2b' where iobjednavkey=2");
             form.ReRead();
             Assert.Equal("O2b", form.DataTable("objednav").Rows[0]["cobjed"]);
+            form.ReRead(3);
+            Assert.Equal("O3", form.DataTable("objednav").Rows[0]["cobjed"]);
         }
 
         [Fact]
@@ -208,6 +211,7 @@ namespace Program.Tests
             Assert.Equal(new object[] { 9999 }, Column("select ilockuzivid from objednav where iobjednavkey=2"));
             Assert.False(db.Connect().LockTable(form.GetInfoTable("objednav"), 5, out DateTime? refused));
 
+            Assert.True(form.LockTable());
             form.EditAble = false;
             Assert.Equal(new object[] { DBNull.Value }, Column("select ilockuzivid from objednav where iobjednavkey=2"));
         }

@@ -52,6 +52,13 @@ namespace Program.Tests
             return ds;
         }
 
+        private static XmlDocument Xml(string xml)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            return doc;
+        }
+
         private object[] Column(string sql)
         {
             return db.Manager.GetTablebySQLCommand("x", sql).Rows.Cast<DataRow>().Select(r => r[0]).ToArray();
@@ -240,6 +247,9 @@ namespace Program.Tests
             Assert.Equal("Jablka", karty.Tables[0].Rows[0]["cnazev"]);
             Assert.Equal(100m, decimal.Parse(karty.Tables[0].Rows[0]["ycenabezdph"].ToString()));
 
+            Assert.Equal(new object[] { "Hrušky", "Jablka" }, Data(((XmlElement)Xml(Call("SK", "GETDATATABLESKLKARTAPAGE", "cwheresklkarta", "", "nitemonpage", "10", "cspecialsetvxml",
+                "<SklkartaSpecial><lgraphics>false</lgraphics></SklkartaSpecial>", "cenotvorbavxml", cenotvorba)).SelectSingleNode("SklkartaPage/Sklkarta")).InnerXml).Tables[0].Rows.Cast<DataRow>().Select(r => r["cnazev"]).ToArray());
+
             Assert.Equal("Ovoce", Data(Call("SK", "GETDATATABLESTROMECEK")).Tables[0].Rows[0]["cnazev"]);
             Assert.Equal("Hrušky", Data(Call("SK", "GETDATATABLEDARKY", "cwheresklkarta", "'A1'")).Tables[0].Rows[0]["cnazev"]);
 
@@ -266,6 +276,9 @@ namespace Program.Tests
                 using (Image thumb = Image.FromStream(new MemoryStream((byte[])karta.Tables[0].Rows[0]["gattachment"])))
                     Assert.Equal(new[] { 100, 50 }, new[] { thumb.Width, thumb.Height });
                 Assert.Equal(121m, decimal.Parse(karta.Tables[0].Rows[0]["ycenasdph"].ToString()));
+                Sql("insert into sklkarta (isklkartakey,ctyp,ckod,cnazev,cmjednid,ycenaprod,ykcproddph,ldarky) values (4,'S','D4','Ananas','kg',0,0,0)");
+                Assert.Equal("1:1", Xml(Call("SK", "GETDATATABLESKLKARTAPAGE", "cwheresklkarta", "", "nitemonpage", "10", "cspecialsetvxml", "", "cenotvorbavxml", ""))
+                    .SelectSingleNode("SklkartaPage/ListAttachment").InnerText);
             }
             finally
             {

@@ -78,6 +78,18 @@ namespace Program.Tests
             Assert.True(PVDBToolsforData.DataColumnIsNumeric(dt.Columns["nvaha"]));
             Assert.Null(PVDBToolsforData.GetAlias("ckod"));
             Assert.Equal("sklkarta", PVDBToolsforData.GetAlias("sklkarta.ckod"));
+
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("cs-CZ");
+            DataColumn ncena = dt.Columns.Add("ncena", typeof(decimal));
+            DataColumn cnazev = dt.Columns.Add("cnazev", typeof(string));
+            Assert.Equal("12.5", PVDBToolsforData.Normalize(12.5m, ncena));
+            Assert.Equal("12.5", PVDBToolsforData.Normalize("12.5", ncena));
+            Assert.Equal("null", PVDBToolsforData.Normalize(DBNull.Value, cnazev));
+            PVDBColumn sloupec = new PVDBColumn("ncena", 0) { DataTypeName = "System.Decimal", ColumnSqlDBType = "decimal" };
+            Assert.Equal("12.5", PVDBToolsforData.Normalize(12.5m, sloupec, TypeofNormalize.SQLValue));
+            ncena.ExtendedProperties["Precision"] = 5;
+            Assert.Equal("00000", PVDBToolsforData.DataColumnStandardValue(ncena));
+            Assert.Equal("A#B", PVString.StrTranSpec("A#B", '#', ""));
         }
 
         [Fact]

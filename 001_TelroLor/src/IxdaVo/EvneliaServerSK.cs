@@ -151,7 +151,8 @@ namespace IxdaVo
             EvneliaCenotvorba.EvneliaCenotvorba.GetProdejniCena(dttablesklkarta, cenotvorbavxml);
 
 
-             if (ConfigurationSettings.AppSettings["ShowNullPrice"].ToString().ToLower() == "true")
+             // zero prices are shown only when ShowNullPrice is true, else their rows are left out
+             if (ConfigurationSettings.AppSettings["ShowNullPrice"]?.ToLower() != "true")
              {
                  for (int ni = 0; ni < dttablesklkarta.Rows.Count; ni++)
                  {
@@ -170,11 +171,11 @@ namespace IxdaVo
                  for (int ni = 0; ni < dtinfotable.Rows.Count; ni++)
                  {
                     DataRow dr = dtinfotable.Rows[ni];
-                    if (dr["gattachment"] != System.DBNull.Value)
+                    if (dr.RowState != DataRowState.Deleted && dr["gattachment"] != System.DBNull.Value)
                     {
                         int i1 = ((byte[])dr["gattachment"]).Length;
                         idattachmet = idattachmet - i1;
-                        dr["gattachment"] = null;
+                        dr["gattachment"] = System.DBNull.Value;
                         cattachment += (cattachment.Length == 0 ? "" : ",") + dr["isklkartakey"]?.ToString() + ":" + dr["iattachmentkey"].ToString();
 
                         if ((idattachmet - 10000) < EvneliaServerParser.MaxBuffer)

@@ -317,10 +317,12 @@ namespace SelvaZa
             xw.WriteStartElement(maintag);
             foreach (DataRowView drv in enumerable)
             {                
+                xw.WriteStartElement(rowtag);
                 foreach (DataColumn dc in datatable.Columns)
                 {
                     xw.WriteElementString(dc.ColumnName.ToLower(), drv[dc.ColumnName].ToString().Trim());                    
                 }
+                xw.WriteEndElement();
             }
             xw.WriteEndElement();
             xw.WriteEndDocument();

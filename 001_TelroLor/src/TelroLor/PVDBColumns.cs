@@ -74,80 +74,87 @@ namespace TelroLor
             ConnectionState old = PVStatic.Manager.ConnectionState;
             SqlCommand cmd = PVStatic.Manager.SqlCommand("Select * from " + this.TableName);
             PVStatic.Manager.SetConnectionState(ConnectionState.Open);
-            // SchemaOnly returns column metadata without reading any rows.
-            rdr = cmd.ExecuteReader(CommandBehavior.SchemaOnly);
-            System.Data.DataTable schemaTable = rdr.GetSchemaTable();
-
-            // On an empty schema the constructor returns early, so columns stays null and the
-            // connection state is not put back.
-            if (schemaTable.Columns.Count < 1) return;
-
-            // Capacity comes from the schema table's column count, not its row count; it is only a
-            // size hint, and each row still adds one column.
-            columns = new List<PVDBColumn>(schemaTable.Columns.Count);
-
-            for (i = 0; i < schemaTable.Rows.Count; i++)
+            // The reader is closed and the connection state put back whatever happens below.
+            try
             {
-                DataRow rI = schemaTable.Rows[i];
+                // SchemaOnly returns column metadata without reading any rows.
+                rdr = cmd.ExecuteReader(CommandBehavior.SchemaOnly);
+                System.Data.DataTable schemaTable = rdr.GetSchemaTable();
 
-                string cname = (string)rI["ColumnName"];
+                // On an empty schema the constructor returns early, so columns stays null.
+                if (schemaTable.Columns.Count < 1) return;
 
-                PVDBColumn ptcName = new PVDBColumn(cname, (int)rI["ColumnOrdinal"]);
-                // The lowercased name is used only for the comparisons below; the column keeps the
-                // name as the schema returned it.
-                cname = ptcName.ColumnName.ToLower();
+                // Capacity comes from the schema table's column count, not its row count; it is only a
+                // size hint, and each row still adds one column.
+                columns = new List<PVDBColumn>(schemaTable.Columns.Count);
 
-                ptcName.ColumnLength = (int)rI["ColumnSize"];
-                ptcName.ColumnSqlDBType = (string)rI["DataTypeName"];
-                ptcName.DataTypeName = rI["DataType"].ToString();
-
-                // The key column is marked as required and as the key; it is hidden only while the
-                // alias still matches the table name, so changing Alias first leaves it visible.
-                if (cname == this.KeyName.ToLower())
+                for (i = 0; i < schemaTable.Rows.Count; i++)
                 {
-                    ptcName.PriznakSet(PriznakField.Povinne);
-                    ptcName.PriznakSet(PriznakField.Key);
-                    if (("i" + this.Alias + "key").ToLower() == this.KeyName.ToLower())
+                    DataRow rI = schemaTable.Rows[i];
+
+                    string cname = (string)rI["ColumnName"];
+
+                    PVDBColumn ptcName = new PVDBColumn(cname, (int)rI["ColumnOrdinal"]);
+                    // The lowercased name is used only for the comparisons below; the column keeps the
+                    // name as the schema returned it.
+                    cname = ptcName.ColumnName.ToLower();
+
+                    ptcName.ColumnLength = (int)rI["ColumnSize"];
+                    ptcName.ColumnSqlDBType = (string)rI["DataTypeName"];
+                    ptcName.DataTypeName = rI["DataType"].ToString();
+
+                    // The key column is marked as required and as the key; it is hidden only while the
+                    // alias still matches the table name, so changing Alias first leaves it visible.
+                    if (cname == this.KeyName.ToLower())
                     {
-                        ptcName.PriznakUnset(PriznakField.Visible);
-                    }
-                }
-                else
-                {
-                    // These bookkeeping columns are always hidden; every other non-key column is
-                    // made visible.
-                    if (cname == "tstamp" || cname == "iuzivid" || cname == "ilockuzivid" || cname == "tlockdate")
-                    {
-                        ptcName.PriznakUnset(PriznakField.Visible);
+                        ptcName.PriznakSet(PriznakField.Povinne);
+                        ptcName.PriznakSet(PriznakField.Key);
+                        if (("i" + this.Alias + "key").ToLower() == this.KeyName.ToLower())
+                        {
+                            ptcName.PriznakUnset(PriznakField.Visible);
+                        }
                     }
                     else
                     {
-                        ptcName.PriznakSet(PriznakField.Visible);
+                        // These bookkeeping columns are always hidden; every other non-key column is
+                        // made visible.
+                        if (cname == "tstamp" || cname == "iuzivid" || cname == "ilockuzivid" || cname == "tlockdate")
+                        {
+                            ptcName.PriznakUnset(PriznakField.Visible);
+                        }
+                        else
+                        {
+                            ptcName.PriznakSet(PriznakField.Visible);
+                        }
+
+                    }
+                    // The schema reports precision and scale as DBNull for non-numeric types, so they
+                    // are copied only when present.
+                    if (!(rI["NumericPrecision"] is System.DBNull))
+                    {
+                        ptcName.Precision = (short)rI["NumericPrecision"];
                     }
 
-                }
-                // The schema reports precision and scale as DBNull for non-numeric types, so they
-                // are copied only when present.
-                if (!(rI["NumericPrecision"] is System.DBNull))
-                {
-                    ptcName.Precision = (short)rI["NumericPrecision"];
+                    if (!(rI["NumericScale"] is System.DBNull))
+                    {
+                        ptcName.NumericScale = (short)rI["NumericScale"];
+                    }
+                    if ((bool)rI["IsIdentity"]) ptcName.IsIdentity = true;
+                    if ((bool)rI["AllowDBNull"]) ptcName.AllowDBNull = true;
+
+                    columns.Add(ptcName);
                 }
 
-                if (!(rI["NumericScale"] is System.DBNull))
-                {
-                    ptcName.NumericScale = (short)rI["NumericScale"];
-                }
-                if ((bool)rI["IsIdentity"]) ptcName.IsIdentity = true;
-                if ((bool)rI["AllowDBNull"]) ptcName.AllowDBNull = true;
-
-                columns.Add(ptcName);
+                // The reader must be closed before GetCaptionfromSQL runs its own reader on the same
+                // connection.
+                rdr.Close();
+                GetCaptionfromSQL();
             }
-
-            // The reader must be closed before GetCaptionfromSQL runs its own reader on the same
-            // connection.
-            rdr.Close();
-            GetCaptionfromSQL();
-            PVStatic.Manager.SetConnectionState(old);
+            finally
+            {
+                if (rdr != null) rdr.Close();
+                PVStatic.Manager.SetConnectionState(old);
+            }
         }
 
 
@@ -166,25 +173,31 @@ namespace TelroLor
                        where Object_id(@tablename)=id and x.name='MS_Description' ");
             cmd.Parameters.AddWithValue("@tablename", TableName);
             SqlDataReader rdr = cmd.ExecuteReader();
-            if (rdr.HasRows)
+            try
             {
-                while (rdr.Read())
+                if (rdr.HasRows)
                 {
-                    // colid is a smallint, so it is read as SqlInt16; the value is not used after
-                    // this.
-                    int pos = (int)rdr.GetSqlInt16(0);
-
-                    if (rdr.GetValue(2).ToString() != "")
+                    while (rdr.Read())
                     {
-                        string pole = rdr.GetString(1).TrimEnd(new char[] { ' ' });
-                        ppole = rdr.GetString(2).TrimEnd(new char[] { ' ' });
-                        // Throws ArgumentOutOfRangeException when a described column name is not
-                        // in the list.
-                        this[pole].ColumnCaption = ppole;
+                        // colid is a smallint, so it is read as SqlInt16; the value is not used after
+                        // this.
+                        int pos = (int)rdr.GetSqlInt16(0);
+
+                        if (rdr.GetValue(2).ToString() != "")
+                        {
+                            string pole = rdr.GetString(1).TrimEnd(new char[] { ' ' });
+                            ppole = rdr.GetString(2).TrimEnd(new char[] { ' ' });
+                            // Throws ArgumentOutOfRangeException when a described column name is not
+                            // in the list.
+                            this[pole].ColumnCaption = ppole;
+                        }
                     }
                 }
             }
-            rdr.Close();
+            finally
+            {
+                rdr.Close();
+            }
         }
         #region IList<PVDBColumn> Members
 

@@ -1778,6 +1778,9 @@ namespace TelroLor
             }
             catch
             {
+                // without the counter there is no key to give: key 1 would repeat
+                SetConnectionState(cs);
+                throw;
             }
 
             SetConnectionState(cs);
@@ -1950,7 +1953,8 @@ namespace TelroLor
             {
                 return null;
             }
-            return connection.BeginTransaction(level);
+            transakce = connection.BeginTransaction(level);
+            return transakce;
         }
 
         /// <summary>
@@ -1964,7 +1968,8 @@ namespace TelroLor
             {
                 return null;
             }
-            return connection.BeginTransaction(nameoftransakce);
+            transakce = connection.BeginTransaction(nameoftransakce);
+            return transakce;
         }
 
         /// <summary>
@@ -1973,6 +1978,7 @@ namespace TelroLor
         public void EndTransaction(SqlTransaction sqltransaction)
         {
             sqltransaction.Commit();
+            if (transakce == sqltransaction) transakce = null;
             SetConnectionState(ConnectionState.Closed);
         }
 
@@ -1982,6 +1988,7 @@ namespace TelroLor
         public void RollbackTransaction(SqlTransaction sqltransaction)
         {
             sqltransaction.Rollback();
+            if (transakce == sqltransaction) transakce = null;
             SetConnectionState(ConnectionState.Closed);
         }
 
@@ -2041,7 +2048,9 @@ namespace TelroLor
         {
             string clogin = "[" + (cuzivatel ?? "").Replace("]", "]]") + "]";
             string cs = string.Format("ALTER LOGIN {0} with PASSWORD = '{1}' OLD_PASSWORD = '{2}'", clogin, SqlText(newpassword), SqlText(oldpassword));
-            return ExecuteNonQuery(cs) == -1;
+            // DDL counts no rows, so success is told by the select after it, which a refused change
+            // never reaches (ExecuteScalar gives null on an SQL error).
+            return ExecuteScalar(cs + Environment.NewLine + "select 1") != null;
         }
 
         #endregion public methods
@@ -2199,18 +2208,26 @@ namespace TelroLor
         public void SaveToArchive(string cmaintablename, int ikey, TypeofArchive tof, string childtablename)
         {
             BeginTransaction();
-
-            ExecuteNonQuery("insert into " + DatabaseArchivtt + "a_" + cmaintablename + " select '" +
-                             PVDBTools.GetTypeofArchive(tof, true) + "',*  from " +
-                             cmaintablename + " where " + CreateKeyName(cmaintablename) + "=" + ikey);
-
-            if (childtablename != "")
+            try
             {
-                int iko = (int)this.ExecuteScalar("SELECT max(iarchivkey) from  " + DatabaseArchivtt + "a_" + cmaintablename);
+                ExecuteNonQuery("insert into " + DatabaseArchivtt + "a_" + cmaintablename + " select '" +
+                                 PVDBTools.GetTypeofArchive(tof, true) + "',*  from " +
+                                 cmaintablename + " where " + CreateKeyName(cmaintablename) + "=" + ikey);
 
-                ExecuteNonQuery("insert into " + PVStatic.Manager.DatabaseArchivtt + "a_" + childtablename + " select " +
-                    iko + " as iarchivkey,*  from " +
-                    childtablename + " where " + CreateKeyName(cmaintablename) + "=" + ikey);
+                if (childtablename != "")
+                {
+                    int iko = (int)this.ExecuteScalar("SELECT max(iarchivkey) from  " + DatabaseArchivtt + "a_" + cmaintablename);
+
+                    ExecuteNonQuery("insert into " + PVStatic.Manager.DatabaseArchivtt + "a_" + childtablename + " select " +
+                        iko + " as iarchivkey,*  from " +
+                        childtablename + " where " + CreateKeyName(cmaintablename) + "=" + ikey);
+                }
+            }
+            catch
+            {
+                // no archive key to hand on: the transaction ends here, not left open
+                RollbackTransaction();
+                throw;
             }
 
             EndTransaction();

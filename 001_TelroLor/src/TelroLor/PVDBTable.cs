@@ -714,7 +714,7 @@ namespace TelroLor
             }
             bool tojevnitrRelaceorexit = TableType == PVDBTableType.Foreign || TableType == PVDBTableType.Children;
             tojevnitrRelaceorexit = tojevnitrRelaceorexit && (TableManager != null && position > -1 && DataTable.Rows.Count > position)
-                && ((DataTable.Rows[position].RowState != DataRowState.Deleted) || (DataTable.Rows[position].RowState != DataRowState.Detached));
+                && ((DataTable.Rows[position].RowState != DataRowState.Deleted) && (DataTable.Rows[position].RowState != DataRowState.Detached));
             if (tojevnitrRelaceorexit)
             {
                 TableManager.ExitRowChild();
@@ -736,7 +736,7 @@ namespace TelroLor
                 }
             }
 
-            bool mustopenrelations = TableType != PVDBTableType.Main && TableManager != null && Position > -1 && (DataTable.Rows[Position].RowState != DataRowState.Deleted || DataTable.Rows[Position].RowState != DataRowState.Detached);
+            bool mustopenrelations = TableType != PVDBTableType.Main && TableManager != null && Position > -1 && (DataTable.Rows[Position].RowState != DataRowState.Deleted && DataTable.Rows[Position].RowState != DataRowState.Detached);
             if (mustopenrelations)
             {
                 TableManager.EnterRowChild();

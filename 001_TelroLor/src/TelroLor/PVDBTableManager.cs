@@ -956,7 +956,7 @@ namespace TelroLor
                 {
                     if (tlockmaintable != null)
                     {
-                        tlockmaintable = null;
+                        // already locked: the lock time stays for UnlockTable
                         return true;
                     }
                     else
@@ -1068,7 +1068,7 @@ namespace TelroLor
 
         }
         /// <summary>
-        /// On the paging list a new row is passed to the editing form with key -1. On the main
+        /// On the paging list a new row is passed to the editing form with key 0. On the main
         /// record the tables are emptied and reloaded for a fresh temporary key, and a blank row
         /// carrying that key is added. On a child table a row is appended whose foreign key comes
         /// from the current parent row.
@@ -1081,7 +1081,7 @@ namespace TelroLor
             }
             if (IsPageActual)
             {
-                EditRow(this, new PVDBFormEditArgs(-1, TypeofEDN.New, Filter, Order));
+                EditRow(this, new PVDBFormEditArgs(0, TypeofEDN.New, Filter, Order));
             }
             else if (AliasActual == AliasMainTable)
             {
@@ -1383,10 +1383,10 @@ namespace TelroLor
                         {
                             continue;
                         }
-                        if (tbl2.DataTable.Rows[j][odpG].ToString() == o_key.ToString())
+                        if (tbl2.DataTable.Rows[j][odpG].ToString() == odpCt.ToString())
                         {
-                            tbl2.DataTable.Rows[j][odpG] = o_key;
-                            DuplicateRow(tbl2, j, GetNewFreeKey(tbl2.Alias));
+                            // the copy of the source row's child belongs to the copy
+                            DuplicateRow(tbl2, j, GetNewFreeKey(tbl2.Alias))[odpG] = o_key;
                         }
                     }
                 }
@@ -2050,8 +2050,8 @@ namespace TelroLor
 
                 }
             }
-            ReRead();
             IKeyforMainTable = ikey;
+            ReRead();
         }
         #endregion
         #region Record functions

@@ -32,7 +32,7 @@ namespace TelroLor
 
             string lcText = tcOriginalni;
             int lnReplacement = 0;
-            for (int i = 0; i < lcText.Length; i++)
+            for (int i = 0; i < lcText.Length && lnReplacement < tcReplacement.Length; i++)
             {
                 if (lcText[i] == tcMaskChar)
                 {

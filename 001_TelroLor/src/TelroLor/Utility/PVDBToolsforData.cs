@@ -103,7 +103,7 @@ namespace TelroLor.Utility
         // normalizace jenom na základě DataColumn
         public static string Normalize(object obj, DataColumn dc)
         {
-            if (obj == null)
+            if (obj == null || obj == DBNull.Value)
             {
                 return "null";
             }
@@ -135,18 +135,19 @@ namespace TelroLor.Utility
                 }
                 else if (DataColumnIsNumeric(dc))
                 {
-                    // test a normalizace možnost Integer
+                    // test a normalizace možnost Integer i desetinné číslo, s tečkou do SQL
                     if(obj is string)
                     {
-                        int pomint;
+                        decimal pomint;
 
-                        if(!int.TryParse(obj.ToString(), out pomint))
+                        if(!decimal.TryParse(obj.ToString(), out pomint) &&
+                            !decimal.TryParse(obj.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out pomint))
                         {
                             return null;
                         }
                     }
                     
-                    return obj.ToString();
+                    return obj.ToString().Replace(',', '.');
                 }
                 else if (DataColumnIsLogical(dc))
                 {
@@ -250,7 +251,7 @@ namespace TelroLor.Utility
                                             return null;
                                         }
                                     }
-                                    return obj.ToString();
+                                    return obj.ToString().Replace(',', '.');
                                 }
                         }
                         break;
@@ -570,7 +571,7 @@ namespace TelroLor.Utility
                             }
                             else
                             {
-                                return "".PadRight(louty);
+                                return "".PadRight(louty, '0');
                             }
                         }
                         else
