@@ -85,6 +85,9 @@ namespace Program.Tests
 
             Assert.Equal(0, Data(Call("CI", "GETOSOBA", "cprihljmeno", "eva", "cheslo", EvneliaServerCI.PasswordAnonymous)).Tables["kontakt"].Rows.Count);
             Assert.Equal("novak", ticket.Login);
+            Sql("insert into wwwkontakt (iwwwkontaktkey,cprihljmeno,cprihlheslo,ckontaktid) values (2,'petr','jine','K1')");
+            Sql("insert into kontakt (ikontaktkey,czkratka,ckontaktid,cprijmeni) values (2,'','K1','Cizí')");
+            Assert.Equal(0, Data(Call("CI", "GETOSOBA", "cprihljmeno", "petr", "cheslo", "jine")).Tables["kontakt"].Rows.Count);
             DataSet osoba = Data(Call("CI", "GETOSOBA", "cprihljmeno", "eva", "cheslo", "tajne"));
             Assert.Equal("?????", osoba.Tables["wwwkontakt"].Rows[0]["cprihlheslo"]);
             Assert.Equal("Nová", osoba.Tables["kontakt"].Rows[0]["cprijmeni"]);

@@ -119,9 +119,15 @@ namespace IxdaVo
 
             System.Data.ConnectionState backup = PVStatic.Manager.ConnectionState;
             PVStatic.Manager.SetConnectionState(System.Data.ConnectionState.Open);
-            bool vratit = command.ExecuteNonQuery() == 1;
-
-            PVStatic.Manager.SetConnectionState(backup);
+            bool vratit;
+            try
+            {
+                vratit = command.ExecuteNonQuery() == 1;
+            }
+            finally
+            {
+                PVStatic.Manager.SetConnectionState(backup);
+            }
             return vratit;
         }
 
@@ -159,9 +165,15 @@ namespace IxdaVo
 
                 System.Data.ConnectionState backup = PVStatic.Manager.ConnectionState;
                 PVStatic.Manager.SetConnectionState(System.Data.ConnectionState.Open);
-                bool vratit = command.ExecuteNonQuery() == 1;
-
-                PVStatic.Manager.SetConnectionState(backup);
+                bool vratit;
+                try
+                {
+                    vratit = command.ExecuteNonQuery() == 1;
+                }
+                finally
+                {
+                    PVStatic.Manager.SetConnectionState(backup);
+                }
                 return vratit;
             }
             return false;

@@ -72,7 +72,7 @@ namespace IxdaVo{
                         {
                             codberkid = ob.ToString();
                         }
-                        ob = dtWwwkontakt.Rows[0]["czkratka"].ToString();
+                        ob = dtWwwkontakt.Rows[0]["czkratka"];
                         if (ob != null && ob != DBNull.Value)
                         {
                             czkratka = ob.ToString();

@@ -64,7 +64,7 @@ namespace IxdaVo
             System.Diagnostics.Trace.WriteLine("ChangeLogin: " + ID + " z " + Login + " na " + login);
             this.login = login;
             this.password = password;
-            lastOperation = loginTime;
+            lastOperation = DateTime.Now;
         }
 
         private static string GetMd5Hash(string input)

@@ -525,7 +525,8 @@ namespace TelroLor
                     if (!("," + fields.ToLower() + ",").Contains("," + Columns[i].ColumnName.ToLower() + ","))
                     {
                         fields = fields + (fields == "" ? "" : ",") + Columns[i].ColumnName;
-                        fieldsSQL = fieldsSQL + (fieldsSQL == "" ? "" : ",") + Columns[i].SqlExpression;
+                        fieldsSQL = fieldsSQL + (fieldsSQL == "" ? "" : ",") + Columns[i].SqlExpression +
+                            (Columns[i].SqlExpression != Columns[i].ColumnName ? " as " + Columns[i].ColumnName : "");
                     }
                 }
             }
