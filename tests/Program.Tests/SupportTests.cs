@@ -65,7 +65,6 @@ namespace Program.Tests
             Assert.Contains("<ddatum>02.01.2026</ddatum>", xml);
             dt.Rows.Add("Švestky", 2m, false, new DateTime(2026, 1, 3));
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(PVSupportWCF.GenerateEnumerableToXml(dt.DefaultView, dt, "Radky", "Radek", 0), "<Radek>").Count);
-            dt.Rows[1].Delete();
 
             DataTable back = dt.Clone();
             PVSupportWCF.ZpracujXml(back, "Radek", "<Radek><cnazev>Jablka &amp; hrušky</cnazev><ycena>1234.5</ycena><lplatce>true</lplatce><ddatum>2.1.2026</ddatum></Radek>");
