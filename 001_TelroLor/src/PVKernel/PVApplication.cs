@@ -530,12 +530,8 @@ select pristup.nPravo,
                     o = FindParameter(subset, cparameter);
                     if (o == null)
                     {
-                        subset = null;
-                        if (subset == null)
-                        {
-                            object o1 = parameterSubset.FirstOrDefault(x => x.Modul == cmodul && x.IUcobdKey == null && x.IuzivatelID == null);
-                            subset = o1 as PVDBApplicationParameterSubset;
-                        }
+                        object o1 = parameterSubset.FirstOrDefault(x => x.Modul == cmodul && x.IUcobdKey == null && x.IuzivatelID == null);
+                        subset = o1 as PVDBApplicationParameterSubset;
                         if (subset == null)
                         {
                             subset = TryGetSubset("[UserNULL][ObdobiNULL]", cmodul);

@@ -14,8 +14,6 @@ namespace SymeRex.Kalendar
 
     public static readonly RoutedEvent OnShowAppointmentEvent = EventManager.RegisterRoutedEvent("OnShowAppointmentChanged", RoutingStrategy.Bubble, typeof(RoutedAppointmentEventHandler), typeof(ELTAVELCalendarControl));
 
-    private DateTime actualDate;
-
     /// <summary>
     /// Tab order in the XAML is Month, Week, Day, so indexes 0..2 map to those; any other enum
     /// value leaves the selected tab unchanged.
@@ -49,7 +47,6 @@ namespace SymeRex.Kalendar
       }
       set
       {
-        this.actualDate = value;
         this.CalRok.ActualDate = value;
         this.CalMesic.RenderAppointments();
         this.CalWeek.RenderAppointments();
