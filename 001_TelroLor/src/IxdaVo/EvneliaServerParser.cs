@@ -35,10 +35,10 @@ namespace IxdaVo
             try { xDoc.LoadXml(inxml); }
             catch { return "chybne xml"; }
 
-            xmlel = xDoc.DocumentElement as XmlElement;
+            xmlel = xDoc.DocumentElement;
             if (xmlel.Name != "EvneliaRequest") return "Chyba - spatny XmlRootNode " + xmlel.Name;
 
-            string cmodul = xmlel.GetAttribute("modul").ToString().ToUpper();
+            string cmodul = xmlel.GetAttribute("modul").ToUpper();
             if (cmodul.Length > 2) cmodul = cmodul.Substring(0, 2);
             if (cmodul == "" || (!EvneliaServerParser.AllowModuls.Contains(cmodul))) return "Chyba - neznamy modul";
             PVStatic.Aplikace = new PVApplication(manager);

@@ -135,7 +135,7 @@ namespace IxdaVo
                      tablemanager.LastPage();
                      break;
                  default:
-                     nactualpage = int.Parse(cwantpage.ToString());
+                     nactualpage = int.Parse(cwantpage);
                      if (nactualpage < 0)
                      {
                          tablemanager.DataTable("sklkarta").Rows.Clear();
@@ -165,20 +165,19 @@ namespace IxdaVo
              dtinfotable.WriteXml(swinfo, XmlWriteMode.WriteSchema);
 
              //kontrbola, jestli se nepovedlo delší protože kvůli obrázkům
-             int idattachmet = swinfo.ToString().Length;
-             if (idattachmet> EvneliaServerParser.MaxBuffer) //ato by se to tazko vešlo bez image do bufferu
+             int nlength = swinfo.ToString().Length;
+             if (nlength> EvneliaServerParser.MaxBuffer) //ato by se to tazko vešlo bez image do bufferu
              {
                  for (int ni = 0; ni < dtinfotable.Rows.Count; ni++)
                  {
                     DataRow dr = dtinfotable.Rows[ni];
                     if (dr.RowState != DataRowState.Deleted && dr["gattachment"] != System.DBNull.Value)
                     {
-                        int i1 = ((byte[])dr["gattachment"]).Length;
-                        idattachmet = idattachmet - i1;
+                        nlength -= ((byte[])dr["gattachment"]).Length;
                         dr["gattachment"] = System.DBNull.Value;
                         cattachment += (cattachment.Length == 0 ? "" : ",") + dr["isklkartakey"]?.ToString() + ":" + dr["iattachmentkey"].ToString();
 
-                        if ((idattachmet - 10000) < EvneliaServerParser.MaxBuffer)
+                        if ((nlength - 10000) < EvneliaServerParser.MaxBuffer)
                         {
                             break;
                         }

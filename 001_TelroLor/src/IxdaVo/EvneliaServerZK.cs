@@ -63,7 +63,7 @@ namespace IxdaVo
                      tablemanager.LastPage();
                      break;
                  default:
-                     nactualpage = int.Parse(cwantpage.ToString());
+                     nactualpage = int.Parse(cwantpage);
                      if (nactualpage >= 0)
                      {
                          tablemanager.GetPage(nactualpage, SortOrder.Ascending);

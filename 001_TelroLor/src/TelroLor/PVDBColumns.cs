@@ -399,8 +399,7 @@ namespace TelroLor
 
         public IEnumerator<PVDBColumn> GetEnumerator()
         {
-            // List<T>.Enumerator is a struct, so this cast boxes it.
-            return (IEnumerator<PVDBColumn>)columns.GetEnumerator();
+            return columns.GetEnumerator();
         }
 
         #endregion
@@ -409,7 +408,7 @@ namespace TelroLor
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)columns.GetEnumerator();
+            return columns.GetEnumerator();
         }
         #endregion
     }

@@ -24,7 +24,7 @@ namespace TelroLor
     [ToolboxItem(true)]
     public class PVDBTableManager : Component, IDisposable
     {
-        #region IDisposeble
+        #region IDisposable
 
         /// <summary>
         /// Unsubscribes from the shared manager's error events, so the manager does not keep this
@@ -189,7 +189,7 @@ namespace TelroLor
                     if (tbl != null)
                     {
                         int k = GetCountRows(false, tbl);
-                        maxPage = (int)Math.Ceiling((double)k / (double)RowsOnPage);
+                        maxPage = (int)Math.Ceiling((double)k / RowsOnPage);
                     }
                 }
                 return maxPage;
@@ -1365,9 +1365,9 @@ namespace TelroLor
         protected DataRow DuplicateRow(PVDBTable tbl, int nposition, object o_key)
         {
             int i, j, odpG, odpK, odpCt;
-            DataTable dt = ((PVDBTable)tbl).DataTable;
+            DataTable dt = tbl.DataTable;
             DataRow dr = dt.Rows[nposition];
-            odpK = dt.Columns[((PVDBTable)tbl).KeyName].Ordinal;
+            odpK = dt.Columns[tbl.KeyName].Ordinal;
             // A null key here would make the int cast throw.
             odpCt = (int)dt.Rows[nposition][odpK];
             for (i = 0; i < this.InfoTables.Count; i++)
@@ -1466,9 +1466,9 @@ namespace TelroLor
             {
                 if (OnBeforeSaveRow != null)
                 {
-                    PVDBRowActionArgs pvdbaarfe = CreateActionArgs();
-                    OnBeforeSaveRow(this, pvdbaarfe);
-                    if (pvdbaarfe.Akce == PVAkce.No)
+                    PVDBRowActionArgs actionargs = CreateActionArgs();
+                    OnBeforeSaveRow(this, actionargs);
+                    if (actionargs.Akce == PVAkce.No)
                     {
                         return false;
                     }
@@ -2168,10 +2168,10 @@ namespace TelroLor
             string sqlexpression = ck_curcol;
             if (ck_curcol != "")
             {
-                PVDBColumn pvddbcol = tbl.Columns.GetColumn(ck_curcol);
-                if (pvddbcol != null)
+                PVDBColumn pvdbcol = tbl.Columns.GetColumn(ck_curcol);
+                if (pvdbcol != null)
                 {
-                    sqlexpression = pvddbcol.SqlExpression;
+                    sqlexpression = pvdbcol.SqlExpression;
                 }
 
             }
@@ -2566,7 +2566,7 @@ namespace TelroLor
             string ck1;
             countrowspage = (GetCountRows (false,tbl));
             AliasActual = tbl.Alias;
-            maxPage = (int)Math.Ceiling((double)countrowspage / (double)RowsOnPage);
+            maxPage = (int)Math.Ceiling((double)countrowspage / RowsOnPage);
             if (actualPage > MaxPage)
             {
                 actualPage = MaxPage; /*ak v miste 100 ct zaznamu na pge 25 ct zaznamu je 4str- maxpage dá poslední a data se načítají posle posledního záznamu*/
@@ -2582,7 +2582,7 @@ namespace TelroLor
         #endregion
 
 
-        #region ** WhatDataRead TypeofTAblePaging.Strankovani
+        #region ** WhatDataRead TypeofTablePaging.Strankovani
         private WhatDataRead GetDataPageStrankovani(WhatDataRead what)
         {
             /*pouzivat pouze pokud,  TypeofTablePaging=Strankovani*/
@@ -2623,7 +2623,7 @@ namespace TelroLor
         }
         #endregion
 
-        #region** WhatDataRead pro funkce not TypeofTAblePaging= Strankovani
+        #region** WhatDataRead pro funkce not TypeofTablePaging= Strankovani
         public WhatDataRead GetDataPage(WhatDataRead what)
         {
             if (this.TypeofTablePaging == TypeofTablePaging.Paging)
@@ -3077,7 +3077,7 @@ namespace TelroLor
         #endregion
         #endregion
 
-        #region Internal PVDBtable functions
+        #region Internal PVDBTable functions
         /// <summary>
         /// Returns the index of the first, last, next or prior row in AliasActual's table that is
         /// neither Deleted nor Detached, counting Next and Prior from the table's Position. Returns
