@@ -32,13 +32,13 @@ namespace IxdaVo
         {
             string cSQL = " Select iattachmentkey from " + cAttachmentTable + " where ialiaskey = " + ialiaskey.ToString() + " and calias='" + (calias ?? "").Replace("'", "''") + "'";
 
-            string seznamsklad = "";
+            string seznamklicu = "";
             DataTable data = PVStatic.Manager.GetTablebySQLCommand("prilohy", cSQL);
-            for (int xxx = 0; xxx < data.Rows.Count; xxx++)
+            for (int i = 0; i < data.Rows.Count; i++)
             {
-                seznamsklad = seznamsklad + (xxx > 0 ? "," : "") + data.Rows[xxx][0].ToString();
+                seznamklicu = seznamklicu + (i > 0 ? "," : "") + data.Rows[i][0].ToString();
             }
-            return seznamsklad;
+            return seznamklicu;
         }
 
         public static string GetAttachmentfromSQL(string cAttachmentTable, string calias, int ialiaskey, int iattachmentkey)
