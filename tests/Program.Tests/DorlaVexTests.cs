@@ -86,9 +86,9 @@ namespace Program.Tests
             string pdf = Path.Combine(dir, "faq.pdf");
             using (var doc = new PdfDocument())
             {
-                var a4 = doc.AddPage();
-                a4.Width = PdfSharp.Drawing.XUnit.FromPoint(200);
-                a4.Height = PdfSharp.Drawing.XUnit.FromPoint(400);
+                var tall = doc.AddPage();
+                tall.Width = PdfSharp.Drawing.XUnit.FromPoint(200);
+                tall.Height = PdfSharp.Drawing.XUnit.FromPoint(400);
                 var wide = doc.AddPage();
                 wide.Width = PdfSharp.Drawing.XUnit.FromPoint(300);
                 wide.Height = PdfSharp.Drawing.XUnit.FromPoint(100);

@@ -36,39 +36,39 @@ namespace MineDex
         /// <summary>
         /// Default true. Changing it toggles the status box and raises a bubbling event.
         /// </summary>
-        public static DependencyProperty IsVsibleTextStatusProperty =
-            DependencyProperty.Register("IsVsibleTextStatus", typeof(bool), typeof(ELTAVELProgressBarDialog),
+        public static DependencyProperty IsVisibleTextStatusProperty =
+            DependencyProperty.Register("IsVisibleTextStatus", typeof(bool), typeof(ELTAVELProgressBarDialog),
                                         new FrameworkPropertyMetadata(true,
                                                     FrameworkPropertyMetadataOptions.AffectsRender,
-                                                    OnIsVsibleTextStatusChanged));
+                                                    OnIsVisibleTextStatusChanged));
 
-        public static readonly RoutedEvent IsVsibleTextStatusChangedEvent =
-            EventManager.RegisterRoutedEvent("IsVsibleTextStatusChanged", RoutingStrategy.Bubble,
+        public static readonly RoutedEvent IsVisibleTextStatusChangedEvent =
+            EventManager.RegisterRoutedEvent("IsVisibleTextStatusChanged", RoutingStrategy.Bubble,
                                              typeof(RoutedPropertyChangedEventHandler<bool>),
                                              typeof(ELTAVELProgressBarDialog));
-        public bool IsVsibleTextStatus
+        public bool IsVisibleTextStatus
         {
-            get { return (bool)GetValue(IsVsibleTextStatusProperty); }
-            set { SetValue(IsVsibleTextStatusProperty, value); }
+            get { return (bool)GetValue(IsVisibleTextStatusProperty); }
+            set { SetValue(IsVisibleTextStatusProperty, value); }
         }
 
-        public event RoutedPropertyChangedEventHandler<bool> IsVsibleTextStatusChanged
+        public event RoutedPropertyChangedEventHandler<bool> IsVisibleTextStatusChanged
         {
-            add { AddHandler(IsVsibleTextStatusChangedEvent, value); }
-            remove { RemoveHandler(IsVsibleTextStatusChangedEvent, value); }
+            add { AddHandler(IsVisibleTextStatusChangedEvent, value); }
+            remove { RemoveHandler(IsVisibleTextStatusChangedEvent, value); }
         }
 
-        private static void OnIsVsibleTextStatusChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
+        private static void OnIsVisibleTextStatusChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             ELTAVELProgressBarDialog b = (ELTAVELProgressBarDialog)sender;
-            b.OnIsVsibleTextStatusChanged((bool)e.OldValue, (bool)e.NewValue);
+            b.OnIsVisibleTextStatusChanged((bool)e.OldValue, (bool)e.NewValue);
         }
 
-        private void OnIsVsibleTextStatusChanged(bool oldValue, bool newValue)
+        private void OnIsVisibleTextStatusChanged(bool oldValue, bool newValue)
         {
             TextStatus.Visibility = (newValue) ? Visibility.Visible : Visibility.Collapsed;
             RoutedPropertyChangedEventArgs<bool> e = new RoutedPropertyChangedEventArgs<bool>(oldValue, newValue);
-            e.RoutedEvent = IsVsibleTextStatusChangedEvent;
+            e.RoutedEvent = IsVisibleTextStatusChangedEvent;
             RaiseEvent(e);
         }
 
@@ -218,7 +218,7 @@ namespace MineDex
 
             this.ProgressBar.Value =0;
             this.ProgressBar.Maximum = max;
-            this.IsVsibleTextStatus = false;
+            this.IsVisibleTextStatus = false;
             
             startTime = DateTime.Now;
             RecalcHeight();
@@ -233,7 +233,7 @@ namespace MineDex
 
             this.ProgressBar.Value = 0;
             this.ProgressBar.Maximum = max;
-            this.IsVsibleTextStatus = false;
+            this.IsVisibleTextStatus = false;
 
             startTime = DateTime.Now;
             RecalcHeight();
@@ -244,7 +244,7 @@ namespace MineDex
             this.Title = cTitle;
             this.ProgressBar.Value =0;
             this.ProgressBar.Maximum = max;
-            this.IsVsibleTextStatus = lshowmessage;
+            this.IsVisibleTextStatus = lshowmessage;
 
             startTime = DateTime.Now;
             RecalcHeight();
@@ -256,7 +256,7 @@ namespace MineDex
 
             this.ProgressBar.Value = 0;
             this.ProgressBar.Maximum = max;
-            this.IsVsibleTextStatus = lshowmessage;
+            this.IsVisibleTextStatus = lshowmessage;
 
             startTime = DateTime.Now;
             RecalcHeight();

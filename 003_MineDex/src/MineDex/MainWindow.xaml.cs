@@ -64,17 +64,17 @@ namespace MineDex
                 return;
             }
 
-            EvneliaClassXLSX xLSX;
+            EvneliaClassXLSX xlsx;
 
             try
             {
-                xLSX = new EvneliaClassXLSX();
+                xlsx = new EvneliaClassXLSX();
             }
 
-            catch (Exception exceiption)
+            catch (Exception exception)
             {
 
-                MessageBox.Show(exceiption.Message + Environment.NewLine + exceiption.ToString());
+                MessageBox.Show(exception.Message + Environment.NewLine + exception.ToString());
                 return;
 
 
@@ -83,10 +83,10 @@ namespace MineDex
             TextResult.Text = "Probíhá konverze";
             // An empty or non-numeric row count (a job file without RowsPerPage) keeps the default.
             int nradku;
-            if (int.TryParse(TextRadcich.Text, out nradku)) xLSX.RadkuNaList = nradku;
-            xLSX.OpakujZahlavi = CheckXLSXZahlaviRepeat.IsChecked.Value;
-            xLSX.Zahlavi = CheckXLSXZahlavi.IsChecked.Value;
-            xLSX.ExporttoXLSX(dataFilename, xmlSetString, outputFilename);
+            if (int.TryParse(TextRadcich.Text, out nradku)) xlsx.RadkuNaList = nradku;
+            xlsx.OpakujZahlavi = CheckXLSXZahlaviRepeat.IsChecked.Value;
+            xlsx.Zahlavi = CheckXLSXZahlavi.IsChecked.Value;
+            xlsx.ExporttoXLSX(dataFilename, xmlSetString, outputFilename);
             TextResult.Text = "Hotovo";
 
             // Input files are deleted only when the output file exists afterwards, so a failed
@@ -318,8 +318,8 @@ namespace MineDex
 
         private void ButtonRozpad_Click(object sender, RoutedEventArgs e)
         {
-            var barcode = new EvneliaClassBarCodePDF();
-            barcode.SaveToImage(TextFileRozpadPDF.Text, TextFolderRozpad.Text);
+            EvneliaClassBarCodePDF evneliaClassBarCodePDF = new EvneliaClassBarCodePDF();
+            evneliaClassBarCodePDF.SaveToImage(TextFileRozpadPDF.Text, TextFolderRozpad.Text);
         }
 
         private void ButtonDownloadfile_Click(object sender, RoutedEventArgs e)
