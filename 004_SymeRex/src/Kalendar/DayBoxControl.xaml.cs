@@ -11,7 +11,7 @@ namespace SymeRex.Kalendar
 	{
         /// <summary>
         /// The cell raises its own events rather than passing the entry's events on, so handlers on
-        /// the cell see its owner type. Click arguments lose DateTime here.
+        /// the cell see its owner type.
         /// </summary>
         public static readonly RoutedEvent OnClickAppointmentEvent =
 			EventManager.RegisterRoutedEvent("OnClickAppointmentChanged",
@@ -50,9 +50,9 @@ typeof(RoutedPropertyChangedEventHandler<DateTime>), typeof(DayBoxControl));
 			this.InitializeComponent();
 		}
 
-		/// <singleGauge>
+		/// <summary>
 		///     Returns whether the calendar contains the given appointment 
-		/// </singleGauge>
+		/// </summary>
 		public bool Contains(DateTime start, DateTime end)
 		{
 			// Compares dates only, both ends inclusive: an appointment from 3 May 23:00 to 5 May
@@ -60,9 +60,9 @@ typeof(RoutedPropertyChangedEventHandler<DateTime>), typeof(DayBoxControl));
 			return start.Date <= Date.Date && Date.Date <= end.Date;
 		}
 
-		/// <singleGauge>
+		/// <summary>
 		///     Hides and unloads all appointment of the current day box.
-		/// </singleGauge>
+		/// </summary>
 		public void ClearAppointments()
 		{
 			this.GridDayAppointmentsStack.Children.Clear();

@@ -89,18 +89,18 @@ namespace SymeRex.Kalendar
     private void CalDay_OnShowAppointment(object sender, RoutedEventAppointmentArgs args)
     {
       args.RoutedEvent = OnShowAppointmentEvent;
-      this.RaiseEvent((RoutedEventArgs) args);
+      this.RaiseEvent(args);
     }
 
     public event RoutedAppointmentEventHandler OnClickAppointment
     {
       add
       {
-        this.AddHandler(OnClickAppointmentEvent, (Delegate) value);
+        this.AddHandler(OnClickAppointmentEvent, value);
       }
       remove
       {
-        this.RemoveHandler(OnClickAppointmentEvent, (Delegate) value);
+        this.RemoveHandler(OnClickAppointmentEvent, value);
       }
     }
 
@@ -108,18 +108,18 @@ namespace SymeRex.Kalendar
     {
       add
       {
-        this.AddHandler(OnShowAppointmentEvent, (Delegate) value);
+        this.AddHandler(OnShowAppointmentEvent, value);
       }
       remove
       {
-        this.RemoveHandler(OnShowAppointmentEvent, (Delegate) value);
+        this.RemoveHandler(OnShowAppointmentEvent, value);
       }
     }
 
     private void Cal_OnClickAppointment(object sender, RoutedEventAppointmentArgs args)
     {
       args.RoutedEvent = OnClickAppointmentEvent;
-      this.RaiseEvent((RoutedEventArgs) args);
+      this.RaiseEvent(args);
     }
 
     /// <summary>

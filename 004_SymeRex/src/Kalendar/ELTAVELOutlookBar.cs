@@ -32,7 +32,7 @@ namespace SymeRex.Kalendar
           FrameworkPropertyMetadataOptions.AffectsRender,
           new PropertyChangedCallback(ELTAVELOutlookBar.OnTitleChanged)));
             TitleChangedEvent = EventManager.RegisterRoutedEvent("TitleChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<string>), typeof(ELTAVELOutlookBar));
-            DefaultStyleKeyProperty.OverrideMetadata(typeof(ELTAVELOutlookBar), (PropertyMetadata)new FrameworkPropertyMetadata((object)typeof(ELTAVELOutlookBar)));
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(ELTAVELOutlookBar), new FrameworkPropertyMetadata(typeof(ELTAVELOutlookBar)));
         }
 
         public ELTAVELOutlookBar()
@@ -47,7 +47,7 @@ namespace SymeRex.Kalendar
             }
             set
             {
-                this.SetValue(ELTAVELOutlookBar.TitleProperty, (object)value);
+                this.SetValue(ELTAVELOutlookBar.TitleProperty, value);
             }
         }
 
@@ -57,11 +57,11 @@ namespace SymeRex.Kalendar
         {
             add
             {
-                this.AddHandler(ELTAVELOutlookBar.TitleChangedEvent, (Delegate)value);
+                this.AddHandler(ELTAVELOutlookBar.TitleChangedEvent, value);
             }
             remove
             {
-                this.RemoveHandler(ELTAVELOutlookBar.TitleChangedEvent, (Delegate)value);
+                this.RemoveHandler(ELTAVELOutlookBar.TitleChangedEvent, value);
             }
         }
 
@@ -82,7 +82,7 @@ namespace SymeRex.Kalendar
         {
             RoutedPropertyChangedEventArgs<string> e = new RoutedPropertyChangedEventArgs<string>(oldValue, newValue);
             e.RoutedEvent = ELTAVELOutlookBar.TitleChangedEvent;
-            this.RaiseEvent((RoutedEventArgs)e);
+            this.RaiseEvent(e);
         }
     }
 }

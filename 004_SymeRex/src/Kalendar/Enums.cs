@@ -2,25 +2,21 @@ namespace SymeRex.Kalendar
 {
     /// <summary>
     /// reprezentuje typ dnů v týdnu v kalendáři použit v událostech
+    /// Which weekdays count as working days: all seven, Monday to Friday only, or Monday to
+    /// Saturday.
     /// </summary>
     public enum KdyJePracovniDen
     {
-        /// <summary>
-        /// Which weekdays count as working days: all seven, Monday to Friday only, or Monday to
-        /// Saturday.
-        /// </summary>
         All,
         OnlyDay5,
         OnlyDay5andSaturday
     }
     /// <summary>
     /// typ měsíčního kalendáře
+    /// Scale of the calendar view, from a single day up to a whole year.
     /// </summary>
     public enum TypeOfMonthView
     {
-        /// <summary>
-        /// Scale of the calendar view, from a single day up to a whole year.
-        /// </summary>
         None,
         Day,
         Week,

@@ -90,9 +90,9 @@ namespace SymeRex.Kalendar
 
 
                 List<PVAppointment> appointmentsForRender = appointments.GetAppointments(startforRender, endforRender);
-                foreach (PVAppointment dxc in appointmentsForRender)
+                foreach (PVAppointment appointment in appointmentsForRender)
                 {
-                    RenderAppointment(dxc);
+                    RenderAppointment(appointment);
                 }
             }
         }

@@ -27,7 +27,7 @@ namespace SymeRex.Kalendar
         /// </summary>
         int nporadi = 0;
  
-        PVUdalostiListDraviraObjednav eventsfrajt = new PVUdalostiListDraviraObjednav();
+        PVUdalostiListDraviraObjednav eventsobjednav = new PVUdalostiListDraviraObjednav();
         int iobjednavkey;
         DataTable dtTableObjparam;
 
@@ -53,7 +53,7 @@ namespace SymeRex.Kalendar
             // The order's stages are loaded first: an order without stages yet is planned here too.
             string sql = "select * from objparam where iobjednavkey= " + this.iobjednavkey.ToString();
             this.dtTableObjparam = this.manager.GetTablebySQLCommand("objednav", sql);
-            List<PVAppointment> objeds = this.eventsfrajt.GetAppointments("objednav.iobjednavkey=" + this.iobjednavkey.ToString());
+            List<PVAppointment> objeds = this.eventsobjednav.GetAppointments("objednav.iobjednavkey=" + this.iobjednavkey.ToString());
             if (objeds.Count == 0)
             {
                 MessageBox.Show("Objednávku se nepodařilo načíst.");
@@ -74,10 +74,10 @@ namespace SymeRex.Kalendar
             foreach (DataRow row in dtTableObjparam.Rows)
             {
                 // max porad
-                int impor = Int32.Parse(row["nporadi"].ToString());
-                if (this.nporadi < impor)
+                int nporadirow = Int32.Parse(row["nporadi"].ToString());
+                if (this.nporadi < nporadirow)
                 {
-                    this.nporadi = impor;
+                    this.nporadi = nporadirow;
                 }
                 string cParam = row["cparam"].ToString().Trim();
                 if (string.IsNullOrEmpty(cParam) || cParam.Replace(" ", ".") == "..")

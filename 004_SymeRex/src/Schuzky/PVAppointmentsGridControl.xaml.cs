@@ -801,16 +801,16 @@ namespace SymeRex.Schuzky
                     start = tsuserstart;
                     if (appt.End.TimeOfDay < tsuserstart)  // viď. případ, kdy schůzka končí dřív než je dnešní začátek (viď. L017708)
                     {
-                        PVUserWithAppointments? tpns = FindUser(appt.cKeyID);
-                        start = tpns != null && tpns.StartHour != null ? (TimeSpan)tpns.StartHour : tsStart;
+                        PVUserWithAppointments? owner = FindUser(appt.cKeyID);
+                        start = owner != null && owner.StartHour != null ? (TimeSpan)owner.StartHour : tsStart;
                     }
                 }
                 // A visit that goes on to a later date is drawn up to the owner's EndHour, or to
                 // the scale end when the owner has none.
                 if (appt.End.Date > day.Date)
                 {
-                    PVUserWithAppointments? tpus = FindUser(appt.cKeyID);
-                    end = tpus != null && tpus.EndHour != null ? (TimeSpan)tpus.EndHour : tsEnd;
+                    PVUserWithAppointments? owner = FindUser(appt.cKeyID);
+                    end = owner != null && owner.EndHour != null ? (TimeSpan)owner.EndHour : tsEnd;
                 }
 
                 // Compute top, height of an appointment
