@@ -234,7 +234,7 @@ namespace IxdaVo
              cr2serl = PVString.Right(cr2serl, PVString.Occurs('D', cmaska));
              string crserl = nstred.ToString().PadLeft(10, '0');
              crserl = PVString.Right(crserl, PVString.Occurs('S', cmaska));
-             string cpodprefix = cprofit.ToString().PadLeft(PVString.Occurs('P', cmaska), '0');
+             string cpodprefix = cprofit.PadLeft(PVString.Occurs('P', cmaska), '0');
 
              string cmaskacouvani = cmaska;
 
@@ -292,7 +292,7 @@ namespace IxdaVo
              {
                  int nindex = cmaska.IndexOf("N") + cprefix.TrimStart().Length - PVString.Occurs('A', cmaska) + cpodprefix.Length - PVString.Occurs('P', cmaska);
 
-                 ncislo = int.Parse(ob.ToString().Substring(nindex, nlenserl).ToString()) + 1;
+                 ncislo = int.Parse(ob.ToString().Substring(nindex, nlenserl)) + 1;
              }
              if (ncislo < 1) ncislo = 1;
 
@@ -317,7 +317,7 @@ namespace IxdaVo
              cmaska = cmaska.Replace("RR", PVString.Right(cr4, 2));
              cmaska = cmaska.Replace("R", PVString.Right(cr4, 1));
              cmaska = cmaska.Replace("MM", cm2);
-             cmaska = cmaska.Replace(cS2.ToString(), cr2serl.ToString());
+             cmaska = cmaska.Replace(cS2.ToString(), cr2serl);
              cmaska = cmaska.Replace("S", crserl);
              cmaska = cmaska.Replace("".PadRight(nlenserl, 'N'), ncislo.ToString().PadLeft(nlenserl, '0'));
              cmaska = cmaska.Replace(cS1.ToString(), cprefix);
