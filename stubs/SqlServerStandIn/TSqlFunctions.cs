@@ -25,7 +25,7 @@ namespace SqlServerStandIn
         private static DateTime? Date(object o)
         {
             if (IsNull(o)) return null;
-            return SqlValues.ToDateTime(o is string ? (object)(string)o : o);
+            return SqlValues.ToDateTime(o);
         }
 
         /// <summary>
