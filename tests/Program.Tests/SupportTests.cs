@@ -102,6 +102,10 @@ namespace Program.Tests
             Assert.Equal("AANNN", new PVDBApplicationParameterService().GetParameterString("cMaskaOb", "ZK"));
             Sql("delete from parameter where iparameterkey=1");
             Assert.Equal("NNNN", new PVDBApplicationParameterService().GetParameterString("cMaskaOb", "ZK"));
+            Sql("insert into parameter (iparameterkey,iuzivatelid,iucobdkey,cmodul,cvalue) values (3,NULL,3,'ZK','<ZK><cmaskaob>OBDOBI</cmaskaob></ZK>')");
+            parameter = new PVDBApplicationParameterService();
+            Assert.Equal("OBDOBI", parameter.GetParameterString("cMaskaOb", "ZK"));
+            Assert.Equal("OBDOBI", parameter.GetParameterString("cMaskaOb", "ZK"));
         }
 
         [Fact]

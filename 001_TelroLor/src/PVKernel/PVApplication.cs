@@ -491,6 +491,10 @@ select pristup.nPravo,
                 {
                     object o1 = parameterSubset.FirstOrDefault(x => x.Modul == cmodul && x.IUcobdKey == Aplikace.IUcobdKey && x.IuzivatelID == Aplikace.Manager.UzivatelID);
                     subset = o1 as PVDBApplicationParameterSubset;
+                    if (subset != null && subset.Xml == "")
+                    {
+                        subset = parameterSubset.FirstOrDefault(x => x.Modul == cmodul && x.IUcobdKey == Aplikace.IUcobdKey && x.IuzivatelID == null) ?? subset;
+                    }
                 }
                 if (subset == null)
                 {
