@@ -44,22 +44,7 @@ namespace SelvaZa
         }
         public static string GenerateDataTableRowToXml(DataTable dataTable, string tag)
         {
-            System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            XmlWriterSettings xws = XmlWriterSettings();
-            // žádný nebo více řádků je fragment, ne dokument
-            if (dataTable.Rows.Count != 1) xws.ConformanceLevel = ConformanceLevel.Fragment;
-            XmlWriter xw = XmlWriter.Create(sb, xws);
-
-            
-            for (int i = 0; i < dataTable.Rows.Count; i++)
-            {
-                GenerateDataTableOneRowToXml(xw, dataTable, tag, i);
-            }
-
-            if (xws.ConformanceLevel == ConformanceLevel.Document) xw.WriteEndDocument();
-            xw.Flush();
-            if (sb.Length == 0) return PVSupportWCF.ERROR_EMPTYANSWER;
-            return sb.ToString();
+            return GenerateDataTableRowsToXml(dataTable, null, tag);
         }
         public static string XmlEncode(string value)
         {
